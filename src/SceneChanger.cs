@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+public class SceneChanger : MonoBehaviour
+{
+    public SceneData sceneData;
+    [Tooltip("Reload the scene even if the target sceneData is the same scene opened right now.")]
+    public bool alwaysReloadScene = false;
+    public float BlackoutTime;
+    public Color BlackoutColor = new Color(64f / 255, 49f / 255, 68f / 255);
+
+    public UnityEvent BeforeChangeScene;
+
+    public int spawnPointIndex = -1;
+
+    public virtual void InitChangeScene()
+    {
+        // Ignores requests while any load is running, so repeated triggers start only one
+        // transition.
+        if (SceneLoader.isLoading)
+        {
+            return;
+        }
+        Globals.Player?.SetCutsceneMode(true);
+        SceneLoader.instance.LoadSceneWithFade(sceneData, spawnPointIndex, BlackoutColor, BlackoutTime, alwaysReloadScene);
+        Globals.ChangeScreenOverlay(BlackoutColor, BlackoutTime);
+        // Fires after the same delay LoadSceneWithFade waits before it starts loading.
+        Utils.ExecuteDelayed(() =>
+        {
+            BeforeChangeScene.Invoke();
+        }, this, BlackoutTime + 0.5f);
+    }
+
+}

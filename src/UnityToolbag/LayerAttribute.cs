@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace UnityToolbag
+{
+	/// <summary>
+	/// Carries no data. An editor property drawer gives it its effect.
+	/// </summary>
+	public class LayerAttribute : PropertyAttribute { }
+}
