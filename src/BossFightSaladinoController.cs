@@ -347,7 +347,7 @@ public class BossFightSaladinoController : MonoBehaviour, Resettable, IVariableR
         Anims.ChangeAlpha(this, renderer, 1, 0, 0.2f, 0, true, true);
     }
 
-    public GameObject FadeIntoExistance(GameObject obj, Vector2 position, float maxAlpha, float time, float degrees)
+    public GameObject FadeIntoExistance(GameObject obj, Vector2 position, float maxAlpha, float time, float degrees = 0f)
     {
         return Anims.FadeIntoExistance(this, obj, position, maxAlpha, time, degrees);
     }

@@ -18,7 +18,7 @@ public class CheatingShortcutSpawnPoint : MonoBehaviour
 		{
 			if (scene.sceneName != SceneManager.GetActiveScene().name)
 			{
-				SceneLoader.instance.LoadScene(scene);
+				SceneLoader.instance.LoadScene(scene, 0, PersistentManager.defaultBlackoutColor);
 			} 
 			else
 			{

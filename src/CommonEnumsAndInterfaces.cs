@@ -84,13 +84,6 @@ public interface AudioSettingsUpdater
     void UpdateFromAudioSettings();
 }
 
-public interface IBezierPoint
-{
-    Vector2 point { get; set; }
-    Vector2? entryAnchor { get; set; }
-    Vector2? exitAnchor { get; set; }
-}
-
 public interface ISaveable
 {
     void LoadFromObject(object obj, string saveFileVersion);
@@ -105,11 +98,6 @@ public interface IFallableListener
     void OnStartFalling();
     void OnFinishedFalling();
     void OnResetted();
-}
-
-internal interface EasySpriteAnimationListener
-{
-    void OnFramePlayed(int frameIndex);
 }
 
 #region ISelectableOption

@@ -246,7 +246,7 @@ public class DialogueTrigger : MonoBehaviour {
 		bool keepDialogueMode = dialogue.IsEventDecidingDialogueMode;
 
 		if (!Utils.EventIsEmpty(dialogue.EventWhenFinished)) {
-			dialogue.EventWhenFinished();
+			dialogue.EventWhenFinished.Invoke();
 			// Cleared so the finish event fires only once.
 			dialogue.EventWhenFinished = null;
 		}

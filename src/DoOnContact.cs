@@ -35,7 +35,7 @@ public class DoOnContact : MonoBehaviour, IVariableReferencer
     void DoTheThing() {
 		// An empty name means that no variable is changed. Do still runs.
 		if (turnVariableNamed != "") {
-			Globals.Variables.SetBool(turnVariableNamed, newValue_: toValue, num_: 31, methodName_: "DoTheThing", filePath_: @"/Users/lorvoro/github/SeaRing/Assets/Scripts/DoOnContact.cs");
+			Globals.Variables.SetBool(turnVariableNamed, toValue);
 		}
 
         Do.Invoke();

@@ -180,7 +180,7 @@ public class Globals : MonoBehaviour
 
     }
 
-    internal static void ChangeScreenOverlay(Color color, float time, float delay, System.Action callback = null)
+    internal static void ChangeScreenOverlay(Color color, float time, float delay = 0f, System.Action callback = null)
     {
         instance().StartCoroutine(ChangeColorTo(instance().ScreenOverlay, color, time, delay, callback));
     }

@@ -1,4 +1,3 @@
-using Searing;
 using System;
 using UnityEngine;
 using UnityEngine.Events;

@@ -22,7 +22,7 @@ public class OrderByY : MonoBehaviour
 		CalcSortingOrder (mRenderer, 0);
 	}
 
-	public int CalcSortingOrder (SpriteRenderer backupRenderer, int evenMoreOffset)
+	public int CalcSortingOrder (SpriteRenderer backupRenderer, int evenMoreOffset = 0)
 	{
 		// A null argument falls back to this object's own SpriteRenderer.
 		SpriteRenderer targetRenderer = backupRenderer == null ? mRenderer : backupRenderer;

@@ -101,7 +101,7 @@ public class PlayerGridMoveController : MonoBehaviour {
             turnManager.ProjectNextTurn();
         }
 
-        var canMove = GetGrid().IsWalkable(nextGridPosition, currentGridPositions);
+        var canMove = GetGrid().IsWalkable(nextGridPosition, currentGridPositions, true);
 
         if (canMove)
         {
@@ -129,7 +129,7 @@ public class PlayerGridMoveController : MonoBehaviour {
             new PlayerMoveController.ArtificialMoveBuilder().
                 SetTargetPoint(realPosition).
                 SetSpeed(GetGrid().forceMovePlayerSpeed).
-                SetInfluence(targetInfluence: 2, maxSpeedVariance: 0.5f).
+                SetInfluence(2, 0.5f).
                 SetMoveFreedom(GetGrid().moveFreedom).
                 SetConstraints(GetGrid().GetBounds()).
                 SetAllowOvershoot(allowOvershoot).
@@ -140,7 +140,7 @@ public class PlayerGridMoveController : MonoBehaviour {
         {
             GetGrid().GetJumpieGrid().ClearIndicators();
             // finalYRotation is 180, a half turn during the jump.
-            playerJumper.Jump(target: realPosition, callback.defaultParams(true), finalYRotation: 360 / 2);
+            playerJumper.Jump(realPosition, callback.defaultParams(true), 360 / 2);
         }
     }
 

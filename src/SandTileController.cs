@@ -1,21 +1,5 @@
-using Shoelace.SearingVisions.SaveableSystem;
 using System;
 using UnityEngine;
-
-public enum Direction
-{
-    Left,
-    Right,
-    Up,
-    Down,
-    None
-}
-
-public enum MoveFreedom
-{
-    Parallel,
-    Both
-}
 
 internal static class DirectionMethods
 {
@@ -275,7 +259,7 @@ public class SandTileController : MonoBehaviour, OnMoveFinishedDelegate, ISaveab
         }
 
         Globals.Player.grid.SetGrid(tileGrid);
-        Globals.Player.grid.SetGridMovement(true);
+        Globals.Player.grid.SetGridMovement(true, true);
     }
 
     public void ManageDust()

@@ -174,6 +174,23 @@ public class SaveLoadComponents : MonoBehaviour
             }
         }
     }
+
+    /// <summary>
+    /// A saved object still in memory is returned as is. One read back from a save file is a
+    /// generic JSON object, and is converted into T.
+    /// </summary>
+    public static T CastLoadedObjectTo<T>(object obj)
+    {
+        if (obj is T loaded)
+        {
+            return loaded;
+        }
+        if (obj is Newtonsoft.Json.Linq.JToken token)
+        {
+            return token.ToObject<T>();
+        }
+        return Newtonsoft.Json.Linq.JToken.FromObject(obj).ToObject<T>();
+    }
 }
 
 [System.Serializable]

@@ -141,7 +141,7 @@ public class TextBoxController : MonoBehaviour
         // dialogue would stop this one at its first check.
         StartCoroutine(SetTextCoroutine(actions, delay, animated, sound, trigger, mDelegate));
     }
-    public void Show(bool animated) {
+    public void Show(bool animated = true) {
         textMeshPro.text = "";
         StartCoroutine(AlphaChange(mugshot, 0, 1, animated));
         // Slides from half the canvas width on each side, which collapses the box to the centre,

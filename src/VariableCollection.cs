@@ -345,7 +345,7 @@ public class VariableCollection
     /// <summary>
     /// A variable that is unset or not an int counts as 0.
     /// </summary>
-    internal void IncreaseInt(string name, int value)
+    internal void IncreaseInt(string name, int value = 1)
     {
         SetVarObject(name, GetInt(name, 0) + value);
     }

@@ -1,4 +1,3 @@
-using Supyrb;
 using System;
 using System.Collections.Generic;
 using System.Linq;
