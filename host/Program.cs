@@ -30,7 +30,10 @@ namespace Host
         static void Report()
         {
             var player = GameObject.FindWithTag("Player");
+            var selected = UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject;
             Console.WriteLine("[scene " + SceneManager.GetActiveScene().name + "; loading " + SceneLoader.isLoading
+                + "; overlay alpha " + Globals.instance().ScreenOverlay.color.a.ToString("0.00")
+                + (selected != null ? "; selected " + selected.name : "")
                 + (player != null ? "; player at " + player.transform.position : "") + "]");
         }
     }

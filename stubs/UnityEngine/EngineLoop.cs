@@ -32,7 +32,7 @@ namespace UnityEngine
         /// <summary>Forgets every object, timer and scene, and resets the clock: a fresh start for a test.</summary>
         public static void Reset()
         {
-            foreach (var go in objects) go.destroyed = true;
+            foreach (var go in objects) { go.destroyed = true; foreach (var c in go.components) c.destroyed = true; }
             objects.Clear(); pendingStart.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear();
             deferredAwake = null; pendingScene = null; pendingOperation = null;
             SceneBuilders.Clear(); ScenesInBuild.Clear();
@@ -76,7 +76,7 @@ namespace UnityEngine
                 else if (t.IsArray && t.GetArrayRank() == 1) value = Array.CreateInstance(t.GetElementType(), 0);
                 else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(t);
                 else if (!t.IsValueType && !t.IsAbstract && !t.IsInterface && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
-                    && (t.IsSerializable || t == typeof(AnimationCurve)) && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
+                    && (t.IsSerializable && !(t.Namespace ?? "").StartsWith("System") || t == typeof(AnimationCurve)) && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
                 {
                     value = Activator.CreateInstance(t);
                     InitSerializedFields(value, depth + 1);
