@@ -72,10 +72,10 @@ public abstract class DistanceActor : EventActor
     public override void Deactivate()
     {
         base.Deactivate();
-        IB_Active = false;
-        // Remembers that deactivation switched the indicator off, so Reactivate restores it only
+        // Remembers whether deactivation switched the indicator off, so Reactivate restores it only
         // in that case.
-        was_IB_Active_deactivated = true;
+        was_IB_Active_deactivated |= IB_Active;
+        IB_Active = false;
         Destroy(IB_Instance);
     }
 

@@ -57,8 +57,8 @@ public class MenuController : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        // Converting old save files may fail partway; an error is shown only when the check also
-        // reported work done.
+        // Converting old save files may fail partway; a failure shows the error, a conversion
+        // without one shows the completion.
         bool saveFileView_wasSomethingDone = false;
         bool saveFileView_updateFailed = false;
         try
@@ -69,7 +69,7 @@ public class MenuController : MonoBehaviour
         {
             saveFileView_updateFailed = true;
         }
-        if (saveFileView_wasSomethingDone)
+        if (saveFileView_wasSomethingDone || saveFileView_updateFailed)
         {
             if (saveFileView_updateFailed)
             {

@@ -95,12 +95,12 @@ public class PlayerLifeController : BasicLifeController {
 			// The player is pushed along the hit direction and set to face back toward where the
 			// hit came from.
 			Globals.Player.body.MovePosition(transform.position + direction.normalized * Recoil);
-			Globals.Player.move.lastMeaningfulInput = (-direction.normalized);
+			Globals.Player.move.lastMeaningfulDirection = (-direction.normalized);
 
 		}
 		else
 		{
-			Globals.Player.move.lastMeaningfulInput = Vector2.down;
+			Globals.Player.move.lastMeaningfulDirection = Vector2.down;
 		}
 		Globals.Player.move.SetAnimationSpeed(10);
 

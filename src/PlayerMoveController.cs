@@ -447,9 +447,8 @@ public class PlayerMoveController : MonoBehaviour
         else if (timeSinceReleased > 0f && timeSinceReleased < TimeToFullStop)
         {
             multiplier = Mathf.Lerp(1f, 0f, timeSinceReleased / TimeToFullStop);
-            // While stopping, the last input is used without GetSpeed, so the ease-out step size
-            // does not depend on Speed.
-            direction = lastMeaningfulInput;
+            // While stopping, the last input keeps the walk going and slows it from full speed.
+            direction = lastMeaningfulInput * GetSpeed();
         }
 
         return direction * multiplier;

@@ -237,8 +237,8 @@ public class SceneAwaker : MonoBehaviour
     private IEnumerator DoTransition()
     {
         PersistentManager persistentManager = PersistentManager.instance;
-        // Set for a scene that was loaded (and the first one), not for a replay in place.
-        bool isNewScene = persistentManager.sceneChangeFlag;
+        // The first entry of this scene; a replay in place finds its state already applied.
+        bool isNewScene = !isAlreadyRestored;
         PlayerMainController player = Globals.Player;
 
         // The screen fades in only after a load through SceneLoader; a scene the game starts in

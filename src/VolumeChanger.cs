@@ -45,10 +45,6 @@ public class VolumeChanger : Selectable
     public float maxValue = 2f;
     public bool reversed = false;
 
-    /// <summary>
-    /// Increment clamps ticks to 0..5 no matter what this is set to, so keyboard steps assume
-    /// exactly 6 ticks.
-    /// </summary>
     public int numberOfTicks = 6;
     /// <summary>
     /// Fraction of the image fill per tick. It is recomputed in Start as 1/numberOfTicks, so an
@@ -128,11 +124,11 @@ public class VolumeChanger : Selectable
         {
             case TYPE.SFX:
                 // Loading from saved values passes false so opening the menu plays no preview
-                // sound.
-                setVolume(PersistentManager.instance.sfxVolume, false);
+                // sound. The saved volume is turned into its fraction of minValue..maxValue.
+                setVolume((PersistentManager.instance.sfxVolume - minValue) / (maxValue - minValue), false);
                 break;
             case TYPE.BGM:
-                setVolume(PersistentManager.instance.bgmVolume, false);
+                setVolume((PersistentManager.instance.bgmVolume - minValue) / (maxValue - minValue), false);
                 break;
         }
 
@@ -198,8 +194,8 @@ public class VolumeChanger : Selectable
 
     public void Increment(int dir)
     {
-        // Clamped so repeated presses at either end keep the tick in 0..5.
-        setVolSettings(Mathf.Clamp(selectedTick + dir, 0, 5));
+        // Clamped so repeated presses at either end keep the tick in 0..numberOfTicks - 1.
+        setVolSettings(Mathf.Clamp(selectedTick + dir, 0, numberOfTicks - 1));
     }
 
     public void OnClick()
@@ -250,8 +246,8 @@ public class VolumeChanger : Selectable
         for (int i = 0; i < l; i++)
         {
 
-            //Look for the tick for the current volume
-            if (p >= (float)i * w && p < (float)(i + 1) * w)
+            //Look for the tick for the current volume; the last one also takes 1
+            if (p >= (float)i * w && (p < (float)(i + 1) * w || i == l - 1))
             {
                 setVolSettings(i, playSFX);
                 break;

@@ -41,6 +41,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Input.Reset();
             Application.Reset();
+            Screen.Reset();
             UnityEngine.InputSystem.InputSystem.Reset();
         }
 
@@ -464,6 +465,8 @@ namespace UnityEngine
         {
             if (v == null) return null;
             if (map.TryGetValue(v, out var mapped)) return mapped;
+            // An event listener on a copied object calls the copy, as the inspector's listeners do.
+            if (v is Delegate d && d.Target != null && map.TryGetValue(d.Target, out var target)) return Delegate.CreateDelegate(d.GetType(), target, d.Method);
             if (v is Array arr && arr.GetType().GetElementType() is Type et && (typeof(Object).IsAssignableFrom(et) || !et.IsValueType))
             {
                 var copy = Array.CreateInstance(et, arr.Length);
@@ -481,6 +484,13 @@ namespace UnityEngine
             {
                 var copy = MemberwiseCopy(v);
                 map[v] = copy;
+                foreach (var f in AllFields(type)) f.SetValue(copy, Remap(f.GetValue(v), map));
+                return copy;
+            }
+            // A serializable struct holding references (a selectable's navigation) is copied with them remapped.
+            if (type.IsValueType && type.IsSerializable && type.Namespace != "System" && AllFields(type).Any(f => typeof(Object).IsAssignableFrom(f.FieldType)))
+            {
+                var copy = MemberwiseCopy(v);
                 foreach (var f in AllFields(type)) f.SetValue(copy, Remap(f.GetValue(v), map));
                 return copy;
             }

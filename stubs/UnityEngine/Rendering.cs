@@ -310,6 +310,14 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
 
+        /// <summary>A fresh start: the window back to full screen at 1920 by 1080.</summary>
+        internal static void Reset()
+        {
+            width = 1920;
+            height = 1080;
+            mode = FullScreenMode.FullScreenWindow;
+        }
+
         public static bool fullScreen
         {
             get => mode != FullScreenMode.Windowed;
