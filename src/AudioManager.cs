@@ -286,8 +286,8 @@ public class AudioManager : MonoBehaviour
             return;
         }
 
-        // Main stays looping. It is stopped by the swap coroutine rather than running out.
-        mainBGM.loop = true;
+        // Main stops looping, so it ends exactly when the scheduled clip starts.
+        mainBGM.loop = false;
 
         if (nextBGMas == null)
             nextBGMas = GenerateAudioSource("Next Scheduled BGM", true);
@@ -331,7 +331,7 @@ public class AudioManager : MonoBehaviour
 
         // The queue is only dequeued here, so Peek in the scheduler always sees the track
         // currently scheduled, and EnqueueBGM's Count == 1 check means "nothing scheduled yet".
-        nextBGMsQueue.Dequeue();
+        currentBGMData = nextBGMsQueue.Dequeue();
 
         _ScheduleNextBGM();
     }
@@ -565,7 +565,12 @@ public class AudioManager : MonoBehaviour
                             sfxsCoroutines.Add(source, coroutine);
                     }
                     else
+                    {
+                        // A fade still running (e.g. the fade-out of a stop) would override this volume.
+                        if (sfxsCoroutines.ContainsKey(source))
+                            StopCoroutine(sfxsCoroutines[source]);
                         source.volume = volume;
+                    }
                 }
 
                 return amount;
