@@ -57,7 +57,8 @@ public class CrabSpriteController : MonoBehaviour
     public Color color;
 
 
-    private int lastCurrentIndex = 0;
+    // No index yet, so the first Update draws the facing and places the bullet spawn.
+    private int lastCurrentIndex = -1;
 
     private bool isRecoiling = false;
     private bool hasMissed = false;

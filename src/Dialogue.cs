@@ -173,7 +173,7 @@ public class Dialogue
         {
             foreach (string s in Actors)
             {
-                if (s.ToUpper().Equals("N") || s.ToUpper().Contains("N_"))
+                if (s.ToUpper().Equals("N") || s.ToUpper().StartsWith("N_"))
                 {
                     return true;
                 }
@@ -200,7 +200,7 @@ public class Dialogue
             if (Actions != null) { 
                 foreach (DialogueAction a in Actions)
                 {
-                    if (a.type == "LINE")
+                    if (a != null && a.type == "LINE")
                     {
                         s += a.text;
                     }

@@ -563,6 +563,7 @@ public class DialogueAction
         // Alpha is written as a percentage, so 50 becomes 0.5. Col is only set by TryParseColor.
         col.a = alpha / 100f;
 
-        Globals.ChangeScreenOverlay(col, fadeInTime, fadeOutTime);
+        // A fade-out time fades the overlay back to clear once the fade-in is done.
+        Globals.ChangeScreenOverlay(col, fadeInTime, 0, fadeOutTime > 0 ? () => Globals.ChangeScreenOverlay(col.WithAlpha(0), fadeOutTime) : (System.Action)null);
     }
 }

@@ -74,12 +74,12 @@ public class DiatonicMode : ScriptableObject {
 
 	private int GetMaxLimit(int index, int count) {
 		if (index == TextUtils.Vowels.Count - 1) {
-			// The last vowel reaches the final note; with 5 vowels and 10 notes, index 3 ends at
-			// ceil(10/5*3)=6.
-			return noteProgression.Length - 1;
+			// The last vowel reaches the final note (the bound is exclusive); with 5 vowels and
+			// 10 notes, index 3 ends at ceil(10/5*4)=8.
+			return noteProgression.Length;
 		}
 
-		return Mathf.CeilToInt((float)count / (float)TextUtils.Vowels.Count * index);
+		return Mathf.CeilToInt((float)count / (float)TextUtils.Vowels.Count * (index + 1));
 	}
 
 	private Pair<int> GetLastTwoNotes(char sentenceEnd) {

@@ -62,7 +62,7 @@ public class LavaGeyserMover : MonoBehaviour
 
             timeElapsed = 0;
             while (timeElapsed < 1) {
-                float rate = moveCurve.Evaluate(timeElapsed) * stayUpSize + endY;
+                float rate = stayUpCurve.Evaluate(timeElapsed) * stayUpSize + endY;
                 transform.localPosition = transform.localPosition.SetY(rate);
 
                 yield return Continue();

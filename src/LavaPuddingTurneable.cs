@@ -55,17 +55,18 @@ public class LavaPuddingTurneable : ITurneable
 
     /// <summary>
     /// restCount cycles 0 to N-1; with N of 3 it rests every third turn. Zero or negative N never
-    /// rests.
+    /// rests. Tells whether the coming turn rests, keeping its count only when increaseCount.
     /// </summary>
     bool ShouldRest(bool increaseCount)
     {
         if(restEveryXturns > 0)
         {
+            int count = (restCount + 1) % restEveryXturns;
             if (increaseCount)
             {
-                restCount = (restCount + 1) % restEveryXturns;
+                restCount = count;
             }
-            if (restCount == 0)
+            if (count == 0)
             {
                 return true;
             }
@@ -116,10 +117,11 @@ public class LavaPuddingTurneable : ITurneable
             return;
         }
 
-        // Counted before the early returns below, so rest turns advance even when no move results.
-        bool shouldRest = ShouldRest(true);
-
+        // Projected before the count advances, as ProjectNextTurn does, so both agree.
         var nextPos = NextTurnProjectionPosition();
+
+        // Counted before the early return below, so rest turns advance even when no move results.
+        bool shouldRest = ShouldRest(true);
         if (nextPos == gridElement.GetPosition())
         {
             return;

@@ -101,7 +101,7 @@ public class PlayerGridMoveController : MonoBehaviour {
             turnManager.ProjectNextTurn();
         }
 
-        var canMove = GetGrid().IsWalkable(nextGridPosition, currentGridPositions, true);
+        var canMove = GetGrid().IsWalkable(nextGridPosition, currentGridPositions, true, false, gridElement);
 
         if (canMove)
         {
@@ -140,7 +140,7 @@ public class PlayerGridMoveController : MonoBehaviour {
         {
             GetGrid().GetJumpieGrid().ClearIndicators();
             // finalYRotation is 180, a half turn during the jump.
-            playerJumper.Jump(realPosition, callback.defaultParams(true), 360 / 2);
+            playerJumper.Jump(realPosition, callback.defaultParams(false), 360 / 2);
         }
     }
 

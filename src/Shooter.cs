@@ -22,8 +22,7 @@ public class Shooter : MonoBehaviour, IVariableReferencer
     public bool parryable = true;
     public bool playSound = true;
     /// <summary>
-    /// When set, every Shoot call climbs one more level, so repeated shots spawn ever higher in the
-    /// hierarchy.
+    /// When set, bullets spawn one level above the spawn parent.
     /// </summary>
     public bool parentisizeMore;
     public float speed = 30;
@@ -64,13 +63,10 @@ public class Shooter : MonoBehaviour, IVariableReferencer
 
 	public void Shoot()
     {
-        if (parentisizeMore)
-        {
-            newParent = newParent.parent;
-        }
+        Transform spawnParent = parentisizeMore ? newParent.parent : newParent;
 
         // worldPositionStays keeps the world transform when the bullet is parented.
-        Bullet newBullet = Instantiate(bullet, newParent, true);
+        Bullet newBullet = Instantiate(bullet, spawnParent, true);
         // Kept hidden during the charge so it does not show before firing.
         newBullet.setVisibile(false);
         newBullet.shooter = gameObject;

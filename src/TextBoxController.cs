@@ -108,9 +108,8 @@ public class TextBoxController : MonoBehaviour
 
 	private void moveOffset(int newOffset) {
 		StartCoroutine(Anims.Lerp(textTransform.offsetMin.x, newOffset, 0.3f, true, t => {
-			// Only offsetMin.x is animated. The y value is copied from the box's own
-			// rectTransform, not from the text's transform.
-			textTransform.offsetMin = new Vector2(t, rectTransform.offsetMin.y);
+			// Only offsetMin.x is animated; the text keeps its own bottom inset.
+			textTransform.offsetMin = new Vector2(t, textTransform.offsetMin.y);
 		}));
 	}
 

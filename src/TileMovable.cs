@@ -37,9 +37,10 @@ public class TileMovable : MonoBehaviour {
 
   /// <summary>
   /// Player state is read before checking who is in the trigger. Any non-player collider staying
-  /// here hides the indicator.
+  /// here hides the indicator. Trigger messages reach a disabled block too, so it returns at once.
   /// </summary>
   private void OnTriggerStay2D(Collider2D other) {
+    if (!enabled) return;
     PlayerMainController player = Globals.Player;
     bool islookingat = player.isLookingAt(this.gameObject, bodyCollider);
 

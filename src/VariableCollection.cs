@@ -318,7 +318,7 @@ public class VariableCollection
             }
         }
 
-        Globals.Variables.SetVarObject(variableName, stateValue, lineNumber, method, caller);
+        SetVarObject(variableName, stateValue, lineNumber, method, caller);
     }
 
     internal void SetListAsString(string name, List<string> value, string delimiter)

@@ -21,6 +21,7 @@ public class WaterSnailActor : DistanceActor
 
     protected override void Init()
     {
+        base.Init();
         renderer = GetComponent<SpriteRenderer>();
         animator = GetComponent<Animator>();
         followPath = GetComponent<FollowPath>();

@@ -54,7 +54,8 @@ public class WaterSpeechTranslator
                 return;
             }
             else {
-                output += "$" + character;
+                // Accented letters are marked as their plain letter, which has a mapping.
+                output += "$" + character.ToString().RemoveDiacritics();
             }
         });
 

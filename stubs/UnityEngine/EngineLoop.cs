@@ -38,6 +38,7 @@ namespace UnityEngine
             SceneBuilders.Clear(); ScenesInBuild.Clear();
             SceneManager.Reset();
             Time.Reset();
+            Random.InitState(0);
             PlayerPrefs.Reload();
             Input.Reset();
             Application.Reset();
@@ -240,6 +241,7 @@ namespace UnityEngine
             }
             var co = new Coroutine { owner = owner, root = routine };
             co.stack.Push(routine);
+            co.yielded.Push(false);
             coroutines.Add(co);
             Advance(co);
             return co;
@@ -260,6 +262,7 @@ namespace UnityEngine
         {
             while (!co.done)
             {
+                object y;
                 var top = co.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
@@ -268,11 +271,15 @@ namespace UnityEngine
                 if (!more)
                 {
                     co.stack.Pop();
+                    bool yielded = co.yielded.Pop();
                     if (co.stack.Count == 0) { Finish(co); return; }
-                    continue;
+                    // A nested routine that ends without yielding still costs its caller a frame.
+                    if (yielded) continue;
+                    y = null;
                 }
-                var y = top.Current;
-                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
+                else y = top.Current;
+                if (y is IEnumerator nested && !(y is CustomYieldInstruction) && more) { co.stack.Push(nested); co.yielded.Push(false); continue; }
+                co.yielded.Pop(); co.yielded.Push(true);
                 co.wait = y;
                 co.frame = Time.frameCount;
                 co.startTime = Time.time;
@@ -508,6 +515,7 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal readonly Stack<bool> yielded = new Stack<bool>();
         internal object wait;
         internal int frame;
         internal float startTime, startRealtime;

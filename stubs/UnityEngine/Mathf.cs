@@ -56,6 +56,8 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
 
+        public static void InitState(int seed) => rng = new System.Random(seed);
+
         // Integer range: max is exclusive; equal bounds give min.
         public static int Range(int minInclusive, int maxExclusive)
         {
