@@ -53,10 +53,12 @@ public class DesertCity_Cutscene2 : MonoBehaviour, IVariableReferencer
 
     private void StartEvent()
     {
-        // Deactivating does not return, so the rest of this method still runs in the same call
-        // even when the scene was already completed.
+        // Already completed: the object takes itself away and nothing else runs.
         if (Globals.Variables.GetBool(globalBoolName))
+        {
             this.gameObject.SetActive(false);
+            return;
+        }
         saladinoContainer.gameObject.SetActive(true);
         animation = saladinoFacingUp.GetComponent<EasySpriteAnimation>();
 

@@ -39,7 +39,7 @@ public class EasyAnimationActions : MonoBehaviour
         }
 
         // no need to store
-        Anims.Move(this, transform.position, transform.position + new Vector3(x, y, 0), time, false, ResetDialogueMode);
+        Anims.Move(this, transform.position, transform.position + new Vector3(x, y, 0), time, false, blockPlayer ? ResetDialogueMode : null);
     }
 
     void ResetDialogueMode()

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Night scene: six numbered dialogues run in order, each completion calling OnDialogueComplete,
+/// Night scene: five numbered dialogues run in order, each completion calling OnDialogueComplete,
 /// and ends with a scene change.
 /// </summary>
 public class NightDesertRelicCutscene : MonoBehaviour
