@@ -65,6 +65,7 @@ public class CoolGuy_Volcanic_LavaGust : CoolGuyVolcanicState
 
     public override void StateStart()
     {
+        base.StateStart();
         limitRocks = LimitRocksContainer.GetComponentsInChildren<FallFromSky>();
         StartCoroutine(StartRetreatAnimation());
         OriginalMainBodyPosition = MainBody.position;
@@ -171,8 +172,8 @@ public class CoolGuy_Volcanic_LavaGust : CoolGuyVolcanicState
                     if(shootEnabled) 
                         shooter.Shoot();
                     shootCount++;
-                    // With SkipEvery 4 and SkipCount 2, ticks 1 to 4 fire and 5 to 7 are silent.
-                    // Tick 8 fires and pauses again, because 8 is also a multiple of 4.
+                    // With SkipEvery 4 and SkipCount 2, ticks 1 to 4 fire and 5 to 7 are silent;
+                    // the count restarts there, so 8 to 11 fire and so on.
                     if (Shoot_SkipCount > 0)
                     {
                         if (shootCount % Shoot_SkipEvery == 0 && shootEnabled)
@@ -183,6 +184,7 @@ public class CoolGuy_Volcanic_LavaGust : CoolGuyVolcanicState
                         if (shootCount - skipStartedAt > Shoot_SkipCount && !shootEnabled)
                         {
                             shootEnabled = true;
+                            shootCount = 0;
                         }
                     }
                 }

@@ -95,8 +95,7 @@ public class Repeater : TickUpdate
 
     internal static float[] GenerateWaits(float time, int repetitions)
     {
-        // Gives one fewer wait than repetitions, e.g. time 2 and repetitions 3 give {2, 2}. A
-        // repetitions value of 0 throws.
-        return Enumerable.Repeat(time, repetitions - 1).ToArray();
+        // One wait per repetition, e.g. time 2 and repetitions 3 give {2, 2, 2}.
+        return Enumerable.Repeat(time, repetitions).ToArray();
     }
 }
