@@ -9,10 +9,11 @@ public class SteamAchievementManager : MonoBehaviour {
   protected Callback<UserStatsStored_t> m_UserStatsStored;
 
   /// <summary>
-  /// Not cached: searches by the "Steam Manager" tag on every call.
+  /// Not cached: searches by the "Steam Manager" tag on every call; null when no such object is in
+  /// the scene.
   /// </summary>
   internal static SteamAchievementManager Instance() {
-    return GameObject.FindWithTag("Steam Manager").GetComponent<SteamAchievementManager>();
+    return GameObject.FindWithTag("Steam Manager")?.GetComponent<SteamAchievementManager>();
   }
 
   public void AwardAchievement(string achievementName) {
