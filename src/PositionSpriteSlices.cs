@@ -1,4 +1,6 @@
 using DigitalRuby.AdvancedPolygonCollider;
+using System.Linq;
+using UnityEditor;
 using UnityEngine;
 
 public class PositionSpriteSlices : MonoBehaviour
@@ -125,6 +127,7 @@ public class PositionSpriteSlices : MonoBehaviour
     }
 
     private Sprite[] GetSlices() {
-        return new Sprite[0];
+        // The sheet's slices are the sprites stored with its texture asset.
+        return AssetDatabase.LoadAllAssetsAtPath(AssetDatabase.GetAssetPath(sprite)).OfType<Sprite>().ToArray();
     }
 }

@@ -32,9 +32,9 @@ public class SaveActor : DistanceActor
         if (!sit.isSit)
         {
             isSaving = true;
-            SaveSystem.instance.Save();
-            // Fills life before sitting so the saved game pairs with a full refill.
+            // Fills life before saving so the saved game pairs with a full refill.
             life.Refill(99); // Safety
+            SaveSystem.instance.Save();
             // Icon shows after 0.5 s and hides at 1.5 s, which also ends the save block.
             Utils.ExecuteDelayed(()=>SceneUI.instance().ShowSaveIcon(true), this, 0.5f);
             Utils.ExecuteDelayed(()=>{SceneUI.instance().ShowSaveIcon(false); isSaving = false;} , this, 1.5f);

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Formats.Nrbf;
 using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using SaveableSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -17,8 +19,9 @@ public class SaveSystem
     private const string PERMA_SAVE_FILE_NAME = "permasave.json";
 
     /// <summary>
-    /// Files of the saves up to the 1.0 version (SaveData and PermaSaveData, with variables written
-    /// as "key#value"). After conversion they are kept with OLD_FILE_SUFFIX added.
+    /// Files of the saves up to the 1.0 version: SaveData and PermaSaveData in the binary
+    /// serialization format, with variables written as "key#value". After conversion they are kept
+    /// with OLD_FILE_SUFFIX added.
     /// </summary>
     private const string OLD_SAVE_FILE_NAME = "save.dat";
     private const string OLD_PERMA_SAVE_FILE_NAME = "permasave.dat";
@@ -74,7 +77,7 @@ public class SaveSystem
         string oldSavePath = Path.Combine(dataPath, OLD_SAVE_FILE_NAME);
         if (File.Exists(oldSavePath))
         {
-            SaveData oldSave = JsonConvert.DeserializeObject<SaveData>(File.ReadAllText(oldSavePath));
+            SaveData oldSave = ReadOldFile<SaveData>(oldSavePath);
             if (!File.Exists(SavePath))
             {
                 WriteFile(SavePath, oldSave.GenerateNewSaveData());
@@ -86,7 +89,7 @@ public class SaveSystem
         string oldPermaSavePath = Path.Combine(dataPath, OLD_PERMA_SAVE_FILE_NAME);
         if (File.Exists(oldPermaSavePath))
         {
-            PermaSaveData oldPermaSave = JsonConvert.DeserializeObject<PermaSaveData>(File.ReadAllText(oldPermaSavePath));
+            PermaSaveData oldPermaSave = ReadOldFile<PermaSaveData>(oldPermaSavePath);
             if (!File.Exists(PermaSavePath))
             {
                 WriteFile(PermaSavePath, oldPermaSave.GetNewPermaSaveData());
@@ -260,5 +263,64 @@ public class SaveSystem
     private static T ReadFile<T>(string path)
     {
         return JsonConvert.DeserializeObject<T>(File.ReadAllText(path));
+    }
+
+    /// <summary>
+    /// Reads an old binary save as T: its records become JSON with the same field names. The
+    /// saveable objects it holds come out as JSON objects, as they do from a JSON save.
+    /// </summary>
+    private static T ReadOldFile<T>(string path)
+    {
+        using (FileStream stream = File.OpenRead(path))
+        {
+            return RecordToJson(NrbfDecoder.Decode(stream)).ToObject<T>();
+        }
+    }
+
+    /// <summary>
+    /// An enum becomes its number and a List its items; arrays and other objects map one to one.
+    /// </summary>
+    private static JToken RecordToJson(object value)
+    {
+        switch (value)
+        {
+            case null:
+                return JValue.CreateNull();
+            case PrimitiveTypeRecord primitive:
+                return new JValue(primitive.Value);
+            case ClassRecord record:
+                if (record.HasMember("value__"))
+                {
+                    return RecordToJson(record.GetRawValue("value__"));
+                }
+                if (record.HasMember("_items") && record.HasMember("_size"))
+                {
+                    JArray allItems = (JArray)RecordToJson(record.GetRawValue("_items"));
+                    JArray items = new JArray();
+                    for (int i = 0; i < record.GetInt32("_size"); i++)
+                    {
+                        items.Add(allItems[i]);
+                    }
+                    return items;
+                }
+                JObject obj = new JObject();
+                foreach (string member in record.MemberNames)
+                {
+                    obj[member] = RecordToJson(record.GetRawValue(member));
+                }
+                return obj;
+            case ArrayRecord array:
+                // Every one-dimensional array record has GetArray(bool allowNulls), typed by its
+                // element type.
+                System.Array elements = (System.Array)array.GetType().GetMethod("GetArray", new[] { typeof(bool) }).Invoke(array, new object[] { true });
+                JArray list = new JArray();
+                foreach (object element in elements)
+                {
+                    list.Add(RecordToJson(element));
+                }
+                return list;
+            default:
+                return new JValue(value);
+        }
     }
 }

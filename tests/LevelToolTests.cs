@@ -7,6 +7,39 @@ using Xunit;
 public class LevelToolTests : GameTest
 {
     [Fact]
+    public void SpriteSlicesBecomeObjectsPlacedByTheirRectsWithLayersAndCollidersFromTheirNames()
+    {
+        PositionSpriteSlices builder = null;
+        EngineLoop.BuildScene(() =>
+        {
+            Scenes.Common().gameObject.SetActive(true);
+            builder = new GameObject("Slicer").AddComponent<PositionSpriteSlices>();
+        });
+        EngineLoop.Step();
+        var sheet = new Texture2D(64, 32) { name = "walls" };
+        Sprite Slice(string name, float x) { var s = Sprite.Create(sheet, new Rect(x, 10, 16, 16), Vector2.zero, 10); s.name = name; return s; }
+        builder.sprite = Slice("wall_over_box", 0);
+        Slice("wall_below_nocollider", 20);
+        Slice("floor rev", 40);
+
+        builder.BuildObject();
+
+        var over = GameObject.Find("wall_over_box");
+        Assert.Equal(new Vector3(0, 1, 0), over.transform.position);
+        Assert.Equal("Units", over.GetComponent<SpriteRenderer>().sortingLayerName);
+        Assert.NotNull(over.GetComponent<OrderByY>());
+        Assert.NotNull(over.GetComponent<BoxCollider2D>());
+        var below = GameObject.Find("wall_below_nocollider");
+        Assert.Equal("Wall Below", below.GetComponent<SpriteRenderer>().sortingLayerName);
+        Assert.Null(below.GetComponent<Collider2D>());
+        // The parent is named after the last slice.
+        var floor = over.transform.parent.Find("floor rev");
+        Assert.Equal("floor rev", over.transform.parent.name);
+        Assert.Equal(Color.red, floor.GetComponent<SpriteRenderer>().color);
+        Assert.NotNull(floor.GetComponent<PolygonCollider2D>());
+    }
+
+    [Fact]
     public void PositionMultiplierRescalesPositionsCollidersAndSortOrdersOfEveryObjectHiddenOnesToo()
     {
         GameObject wall = null, torch = null;

@@ -78,9 +78,8 @@ public class MenuTests : GameTest
     [Fact]
     public void AnOldSaveIsConvertedAndShownThenContinueLoadsIt()
     {
-        Directory.CreateDirectory(dataDir);
-        var old = new SaveData { sceneName = Scenes.FirstScene, playerX = 5, playerY = -1, playerCurrentHealth = 3, playerMaxHealth = 3 };
-        File.WriteAllText(Path.Combine(dataDir, "save.dat"), JsonConvert.SerializeObject(old));
+        // The old save is in the binary format of the versions up to 1.0: the beach at (5, -1).
+        SaveTests.CopyOldSaves(dataDir);
 
         var menu = OpenMenu();
         Assert.True(menu.saveFileConversionCompleteContainer.activeSelf);

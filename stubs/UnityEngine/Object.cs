@@ -33,7 +33,10 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.dontDestroyOnLoad = true;
+            if (go == null) return;
+            // As in the engine, an object with a parent is not kept, only warned about.
+            if (go.transform.parent != null) { Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects."); return; }
+            go.dontDestroyOnLoad = true;
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)EngineLoop.Clone(original, null, null, null);

@@ -161,6 +161,8 @@ namespace UnityEngine
     {
         Color[] pixels;
         int w, h;
+        /// <summary>The sprites sliced from this texture (its sub-assets in the editor).</summary>
+        internal readonly System.Collections.Generic.List<Sprite> slices = new System.Collections.Generic.List<Sprite>();
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -235,8 +237,12 @@ namespace UnityEngine
         }
 
         /// <summary>A sprite from a texture; the pivot is given as a fraction of the rect (0.5, 0.5 = centre).</summary>
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
+        {
+            var sprite = new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+            texture?.slices.Add(sprite);
+            return sprite;
+        }
     }
 
     public class Shader : Object
