@@ -114,7 +114,6 @@ namespace UnityEngine.InputSystem
     {
         readonly List<InputActionMap> maps = new List<InputActionMap>();
 
-        public IReadOnlyList<InputActionMap> actionMaps => maps;
 
         public InputActionMap AddActionMap(string mapName)
         {

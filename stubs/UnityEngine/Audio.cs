@@ -33,12 +33,10 @@ namespace UnityEngine
     {
         AudioClip source;
         float vol = 1f, pitchValue = 1f;
-        bool started, paused;
+        bool started;
         double startAt;          // audio time at which the clip is at startOffset
         float startOffset;       // clip position at startAt (or where Play will start)
-        float pausedAt;
         readonly List<(AudioClip clip, double end)> oneShots = new List<(AudioClip, double)>();
-        List<(AudioClip clip, double left)> pausedShots;
 
         static double Now => AudioSettings.dspTime;
 
@@ -55,7 +53,7 @@ namespace UnityEngine
             {
                 if (value == source) return;
                 source = value;
-                started = paused = false;
+                started = false;
                 startOffset = 0f;
             }
         }
@@ -71,9 +69,7 @@ namespace UnityEngine
             }
         }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
 
         /// <summary>
         /// Whether the clip or a one-shot is sounding: from Play (or PlayScheduled) until the clip's length
@@ -94,7 +90,6 @@ namespace UnityEngine
         {
             get
             {
-                if (paused) return pausedAt;
                 if (!started || source == null) return startOffset;
                 if (Now < startAt) return startOffset;
                 float p = RawPosition();
@@ -107,8 +102,7 @@ namespace UnityEngine
             {
                 float v = Math.Max(0f, value);
                 if (source != null) v = Math.Min(v, source.length);
-                if (paused) pausedAt = v;
-                else if (started && Now >= startAt) { startOffset = v; startAt = Now; }
+                if (started && Now >= startAt) { startOffset = v; startAt = Now; }
                 else startOffset = v;
             }
         }
@@ -125,9 +119,8 @@ namespace UnityEngine
         public void Play()
         {
             if (source == null) return;
-            if (started || paused) startOffset = 0f;
+            if (started) startOffset = 0f;
             started = true;
-            paused = false;
             startAt = Now;
             lastPlayedClip = source;
         }
@@ -137,7 +130,6 @@ namespace UnityEngine
         {
             if (source == null) return;
             started = true;
-            paused = false;
             startAt = time;
             lastPlayedClip = source;
         }
@@ -157,39 +149,9 @@ namespace UnityEngine
         /// <summary>Stops the clip and the one-shots; the position goes back to the start.</summary>
         public void Stop()
         {
-            started = paused = false;
+            started = false;
             startOffset = 0f;
             oneShots.Clear();
-            pausedShots = null;
-        }
-
-        public void Pause()
-        {
-            if (!isPlaying) return;
-            if (started)
-            {
-                pausedAt = time;
-                started = false;
-                paused = true;
-            }
-            pausedShots = oneShots.Where(s => s.end > Now).Select(s => (s.clip, s.end - Now)).ToList();
-            oneShots.Clear();
-        }
-
-        public void UnPause()
-        {
-            if (paused)
-            {
-                paused = false;
-                started = true;
-                startOffset = pausedAt;
-                startAt = Now;
-            }
-            if (pausedShots != null)
-            {
-                foreach (var (c, left) in pausedShots) oneShots.Add((c, Now + left));
-                pausedShots = null;
-            }
         }
     }
 }

@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<(MonoBehaviour owner, string method, float time, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
+        static readonly List<(MonoBehaviour owner, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
         static readonly List<(Object obj, float time)> destroys = new List<(Object, float)>();
         static List<MonoBehaviour> deferredAwake;
         internal static string pendingScene;
@@ -119,8 +119,6 @@ namespace UnityEngine
             methodCache[(type, name)] = m;
             return m;
         }
-
-        internal static bool HasMessage(MonoBehaviour mb, string name) => FindMethod(mb.GetType(), name) != null;
 
         internal static void Send(MonoBehaviour mb, string name, object arg = null)
         {
@@ -320,9 +318,7 @@ namespace UnityEngine
         }
 
         // ---- Invoke ----
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat) => invokes.Add((owner, method, Time.time + time, repeat));
-        internal static void CancelInvoke(MonoBehaviour owner, string method) => invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => invokes.Any(i => ReferenceEquals(i.owner, owner) && i.method == method);
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time) => invokes.Add((owner, method, Time.time + time));
         static void RunInvokes()
         {
             foreach (var inv in invokes.ToList())
@@ -330,7 +326,6 @@ namespace UnityEngine
                 if (!invokes.Contains(inv) || Time.time < inv.time - 1e-5f) continue;
                 invokes.Remove(inv);
                 if (!inv.owner) continue;
-                if (inv.repeat > 0) invokes.Add((inv.owner, inv.method, inv.time + inv.repeat, inv.repeat));
                 Send(inv.owner, inv.method);
             }
         }
@@ -560,6 +555,5 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 }

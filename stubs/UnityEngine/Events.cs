@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Events (not the real engine): UnityAction delegates and UnityEvent, whose
-// listeners are added at run time (persistent, inspector-made listeners are added the same way here).
+// listeners are added at run time (inspector-made listeners are added the same way here).
 using System;
 using System.Collections.Generic;
 
@@ -12,8 +12,6 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        internal int persistentCount;
-        public int GetPersistentEventCount() => persistentCount;
         public abstract int listenerCount { get; }
     }
 
@@ -22,10 +20,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        /// <summary>Adds a listener as the inspector would (it counts in GetPersistentEventCount).</summary>
-        public void AddPersistentListener(UnityAction call) { calls.Add(call); persistentCount++; }
         public void RemoveListener(UnityAction call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public override int listenerCount => calls.Count;
         public void Invoke() { foreach (var c in calls.ToArray()) c?.Invoke(); }
     }
@@ -36,7 +31,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
         public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
-        public void RemoveAllListeners() => calls.Clear();
         public override int listenerCount => calls.Count;
         public void Invoke(T0 arg0) { foreach (var c in calls.ToArray()) c?.Invoke(arg0); }
     }

@@ -17,7 +17,6 @@ namespace UnityEngine
         internal bool destroyPending;
 
         public virtual string name { get => objectName; set => objectName = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
 
@@ -29,7 +28,6 @@ namespace UnityEngine
         public override int GetHashCode() => id;
 
         public static void Destroy(Object obj, float t = 0f) { if (!IsNull(obj)) EngineLoop.ScheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineLoop.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -48,7 +46,6 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             var found = new List<Object>();
@@ -75,8 +72,6 @@ namespace UnityEngine
         }
     }
 
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public sealed partial class GameObject : Object
     {
@@ -170,17 +165,6 @@ namespace UnityEngine
             }
             return default;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var mb in components.OfType<MonoBehaviour>().ToList()) EngineLoop.Send(mb, methodName, value);
-        }
 
         public static GameObject Find(string name)
         {
@@ -193,9 +177,8 @@ namespace UnityEngine
             }
             return EngineLoop.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+        public static GameObject FindWithTag(string tag) => EngineLoop.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
         public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 
     public partial class Component : Object
@@ -218,8 +201,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => owner.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => owner.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => owner.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -245,20 +226,12 @@ namespace UnityEngine
     {
         internal bool awoken, started;
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutine(this, routine);
         public void StopAllCoroutines() => EngineLoop.StopAllCoroutines(this);
 
-        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
+        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
     }
 
     public partial class Transform : Component, IEnumerable
@@ -306,18 +279,8 @@ namespace UnityEngine
 
         public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform == null) return;
-            var list = parentTransform.children;
-            list.Remove(this);
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
-        }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
+        public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         public Transform Find(string n)
         {
@@ -361,9 +324,6 @@ namespace UnityEngine
             var v = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
 
         public void Translate(Vector3 translation) => position += rotation * translation;
         public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : rotation * translation;
@@ -376,7 +336,6 @@ namespace UnityEngine
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
         public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
         public void Rotate(Vector3 axis, float angle) => Rotate(axis * angle);
-        public void LookAt(Transform target) => rotation = Quaternion.FromToRotation(Vector3.forward, target.position - position);
     }
 
     public enum Space { World, Self }

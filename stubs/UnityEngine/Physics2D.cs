@@ -182,7 +182,6 @@ namespace UnityEngine
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
 
         internal override Shape2D Shape()
         {
@@ -370,7 +369,6 @@ namespace UnityEngine
         public Vector2 relativeVelocity { get; internal set; }
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider?.gameObject;
         public Transform transform => gameObject?.transform;
-        public int contactCount => contactList.Length;
         public ContactPoint2D[] contacts => (ContactPoint2D[])contactList.Clone();
         public ContactPoint2D GetContact(int index) => contactList[index];
     }

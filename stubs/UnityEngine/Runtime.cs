@@ -1,14 +1,12 @@
 // Stand-in for the Unity engine's runtime services (not the real engine): Time, Application, Debug,
-// PlayerPrefs (a real key/value store saved under Application.persistentDataPath), JsonUtility (handing
-// on to Newtonsoft.Json with the engine's field rules), the legacy Input read from what a caller set,
-// TextAsset, ScriptableObject and the scene manager.
+// PlayerPrefs (a real key/value store saved under Application.persistentDataPath), the legacy Input
+// read from what a caller set, TextAsset, ScriptableObject and the scene manager.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
@@ -20,11 +18,8 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float unscaledDeltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static float fixedTime => time;
         public static int frameCount { get; private set; }
-        static float frameDelta, levelLoadTime;
+        static float frameDelta;
         internal static bool inFixedStep;
 
         internal static void BeginFrame(float dt)
@@ -36,8 +31,7 @@ namespace UnityEngine
             fixedDeltaTime = frameDelta;
             time += frameDelta;
         }
-        internal static void SceneLoaded() => levelLoadTime = time;
-        internal static void Reset() { time = unscaledTime = frameDelta = unscaledDeltaTime = levelLoadTime = 0; frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f; }
+        internal static void Reset() { time = unscaledTime = frameDelta = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f; }
     }
 
     public static class QualitySettings
@@ -47,17 +41,14 @@ namespace UnityEngine
 
     public enum SystemLanguage { English, Italian, Portuguese, Spanish, French, German, Unknown }
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer }
 
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool quitRequested { get; private set; }
         public static string lastOpenedURL { get; private set; }
         /// <summary>The data folder: the GAME_DATA_DIR setting, else a folder under the system temp folder.</summary>
@@ -88,19 +79,13 @@ namespace UnityEngine
             Application.Raise(text, "", type);
         }
         public static void Log(object message) => Write(message, LogType.Log);
-        public static void Log(object message, Object context) => Write(message, LogType.Log);
         public static void LogWarning(object message) => Write(message, LogType.Warning);
-        public static void LogWarning(object message, Object context) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
-        public static void LogError(object message, Object context) => Write(message, LogType.Error);
         public static void LogException(Exception exception)
         {
             var frame = exception.StackTrace?.Split('\n')[0].Trim();
             Write(exception.GetType().Name + ": " + exception.Message + " " + frame, LogType.Exception);
         }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
-        public static void Break() { }
     }
 
     public static class PlayerPrefs
@@ -125,40 +110,9 @@ namespace UnityEngine
         static void Set(string key, object value) { Store()[key] = value; Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
-        public static void SetString(string key, string value) => Set(key, value);
         public static int GetInt(string key, int defaultValue = 0) => Store().TryGetValue(key, out var v) && !(v is string) ? Convert.ToInt32(v) : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0f) => Store().TryGetValue(key, out var v) && !(v is string) ? Convert.ToSingle(v) : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Store().TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => Store().ContainsKey(key);
-        public static void DeleteKey(string key) { Store().Remove(key); Save(); }
-        public static void DeleteAll() { Store().Clear(); Save(); }
         public static void Save() => File.WriteAllText(FilePath, JsonConvert.SerializeObject(Store()));
-    }
-
-    public static class JsonUtility
-    {
-        class FieldsOnly : DefaultContractResolver
-        {
-            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
-            {
-                var list = new List<MemberInfo>();
-                for (var t = objectType; t != null && t != typeof(object); t = t.BaseType)
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.Name.Contains("<")) list.Add(f);
-                return list;
-            }
-            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
-            {
-                var p = base.CreateProperty(member, memberSerialization);
-                p.Readable = p.Writable = true;
-                return p;
-            }
-        }
-        internal static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { ContractResolver = new FieldsOnly(), ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
-        public static string ToJson(object obj, bool prettyPrint = false) => JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
-        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, Settings);
-        public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, Settings);
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
     }
 
     public enum KeyCode { None, Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, LeftShift, RightShift, Space, Return, Escape, UpArrow, DownArrow, LeftArrow, RightArrow }
@@ -214,7 +168,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
         public bool isLoaded => handle != 0;
-        public bool IsValid() => handle != 0;
         public GameObject[] GetRootGameObjects() { var h = handle; return UnityEngine.EngineLoop.AllObjects().Where(g => g.transform.parent == null && g.scene.handle == h).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
@@ -228,7 +181,6 @@ namespace UnityEngine.SceneManagement
         static int nextHandle = 2;
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static int sceneCount => 1;
-        public static int sceneCountInBuildSettings => EngineLoop.ScenesInBuild.Count;
         public static Scene GetActiveScene() => active;
         public static Scene GetSceneAt(int index) => active;
 
@@ -246,7 +198,6 @@ namespace UnityEngine.SceneManagement
         public static Scene SetActive(string name)
         {
             active = new Scene { name = name, buildIndex = EngineLoop.ScenesInBuild.IndexOf(name), handle = nextHandle++ };
-            Time.SceneLoaded();
             return active;
         }
         internal static void RaiseLoaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
