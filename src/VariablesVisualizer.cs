@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,9 +7,6 @@ using UnityEngine;
 /// </summary>
 public static class VariablesVisualizer
 {
-    // Longer comparators come first, so "<=" is not read as "<".
-    private static readonly string[] ConditionSeparators = { " ", "&", "|", "!", "<=", ">=", "==", "<", ">", "%" };
-
     /// <summary>
     /// Adds one reference to variableName; blank names (unset fields) are skipped.
     /// </summary>
@@ -22,18 +18,26 @@ public static class VariablesVisualizer
     }
 
     /// <summary>
-    /// Adds a reference for each variable named in a condition such as "a &amp; !b" or
-    /// "gems>=3"; number literals are not variables.
+    /// Adds a reference for each variable a condition reads, parsed as VariableCollection.CalcBool
+    /// parses it: the flags of "a &amp; !b", the non-number sides of "gems>=3", or a lone flag.
     /// </summary>
     public static void AddParametricConditionToList(this List<VariableReference> list, string condition, MonoBehaviour referencer)
     {
         if (string.IsNullOrWhiteSpace(condition))
             return;
-        foreach (string name in condition.Split(ConditionSeparators, StringSplitOptions.RemoveEmptyEntries))
+        VariableCollection parser = Globals.Variables;
+        string[] names;
+        if (parser.IsBooleanExpression(condition))
+            names = parser.GetArgumentsForBooleanExpression(condition).first;
+        else if (parser.IsBinaryComparison(condition))
+            names = parser.GetArgumentsForBinaryComparison(condition).first;
+        else
+            names = new[] { condition };
+        foreach (string name in names)
         {
             if (!int.TryParse(name, out _))
             {
-                list.Add(new VariableReference(name, referencer, true));
+                list.Add(new VariableReference(name.ReplaceFirst("!", ""), referencer, true));
             }
         }
     }
