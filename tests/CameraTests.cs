@@ -25,7 +25,6 @@ public class CameraTests : GameTest
         EngineLoop.BuildScene(() =>
         {
             var globals = Scenes.BuildGameScene(Scenes.Data("Volcano"), Vector2.zero);
-            GameObject.Find("Main Camera").AddComponent<CinemachineBrain>();
             main = VCam("Main VCam", "MainVirtualCamera", 20);
             main.Follow = globals.player.transform;
             locked = VCam("Locked VCam", "Untagged", 10);

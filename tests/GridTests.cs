@@ -34,18 +34,8 @@ static class PuzzleScene
     public static void Contents(Action<Globals> more)
     {
         var globals = Scenes.Common();
-        globals.gameObject.AddComponent<PlayerEvents>();
-        var canvas = GameObject.Find("Canvas");
-        var box = Scenes.Object("Text Box", canvas.transform, typeof(RectTransform)).AddComponent<TextBoxController>();
-        box.textMeshPro = Scenes.Object("Text", box.transform, typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
-        box.mugshot = Scenes.Object("Mugshot", box.transform, typeof(Image)).GetComponent<Image>();
-        box.Canvas = canvas.GetComponent<Canvas>();
-        globals.textBoxController = box;
+        Scenes.TextBox(globals);
         var player = globals.player;
-        var click = new PlayerInput.ActionEvent("Click");
-        click.AddListener(player.GetComponent<PlayerClickController>().OnClick);
-        player.GetComponent<PlayerInput>().actionEvents.Add(click);
-        player.GetComponentInChildren<Jumper>().JumperGameObject = player.gameObject;
         var move = player.GetComponent<PlayerMoveController>();
         move.Speed = 4;
         move.TimeToFullSpeed = move.TimeToFullStop = 0.1f;

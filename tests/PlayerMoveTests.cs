@@ -37,11 +37,7 @@ public abstract class PlayerSceneTest : GameTest
             globals = Scenes.Common();
             var vcam = new GameObject("Main Virtual Camera", typeof(Cinemachine.CinemachineVirtualCamera)) { tag = "MainVirtualCamera" };
             vcam.AddComponent<Cinemachine.CinemachineBasicMultiChannelPerlin>().m_AmplitudeGain = 0f;
-            var box = Scenes.Object("Text Box", GameObject.Find("Canvas").transform, typeof(RectTransform)).AddComponent<TextBoxController>();
-            box.textMeshPro = Scenes.Object("Text", box.transform, typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
-            box.Canvas = box.GetComponentInParent<Canvas>();
-            box.mugshot = Scenes.Object("Mugshot", box.transform, typeof(Image)).GetComponent<Image>();
-            globals.textBoxController = box;
+            Scenes.TextBox(globals);
             player = globals.player;
             input = player.GetComponent<PlayerInput>();
             more?.Invoke();
