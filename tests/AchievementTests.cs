@@ -69,6 +69,29 @@ public class AchievementTests : PlayerSceneTest
         NoErrors();
     }
 
+    /// <summary>The running game: the title scene's Steam manager serves an area of the first scene.</summary>
+    [Fact]
+    public void AfterNewGameAnAreaOfTheFirstSceneAwardsThroughTheTitlesSteamManager()
+    {
+        var errors = new List<string>();
+        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
+        Scenes.Start();
+        EngineLoop.Run(5f);
+        MenuTests.Press("submit");
+        Assert.True(Rooms.Loaded(Scenes.MainMenu));
+        EngineLoop.Run(2f);
+        MenuTests.Press("submit");
+        Assert.True(Rooms.Loaded(Scenes.FirstScene, 8f));
+        player = Globals.Player;
+        var area = Area("FIRST_STEPS", new Vector2(6, -2));
+        EngineLoop.Step();
+        player.transform.position = area.transform.position;
+        EngineLoop.Step();
+        Assert.True(Achieved("FIRST_STEPS"));
+        Assert.True(PermaGlobals.instance.GetBool("Achievement_FIRST_STEPS"));
+        Assert.Empty(errors);
+    }
+
     [Fact]
     public void AnAreaAwardsOnlyTheObjectItTestsAndOnlyWhenItsChecksPass()
     {

@@ -104,6 +104,8 @@ public class CheckpointTests : GameTest
         DieAndChoose(1);
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.Title, 3f));
         Assert.NotNull(Object.FindObjectOfType<InitialScreenController>());
+        EngineLoop.Run(1f);
+        Assert.False(Globals.Player.isDead);
     }
 
     [Fact]

@@ -42,6 +42,7 @@ public class LocalisationTests : GameTest
         Press("down", "right");
         Assert.Equal("Font", Selected());
         Assert.Equal("Readable Font", resume.font.name);
+        Assert.Equal("Readable Font", Globals.TextBoxController.textMeshPro.font.name);
     }
 
     [Fact]

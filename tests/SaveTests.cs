@@ -37,6 +37,7 @@ public class SaveTests : GameTest
         var lamp = GameObject.Find("Lamp");
         lamp.transform.position = new Vector2(6, 1);
         lamp.GetComponent<EasySpriteAnimation>().enabled = false;
+        Assert.False(SceneUI.instance().SaveIcon.enabled || SceneUI.instance().LoadingScreenIcon.enabled);
 
         Rooms.Click();
         Assert.True(EngineLoop.RunUntil(() => player.sit.isSit, 2f));
