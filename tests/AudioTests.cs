@@ -97,6 +97,22 @@ public class AudioTests : GameTest
         Assert.NotNull(Playing(tracks[0].clip));
     }
 
+    [Fact]
+    public void AQueuedTrackWaitsForTheLoopingTrackToEndItsPass()
+    {
+        var looping = Bgm("looping", 1.5f);
+        var next = Bgm("next", 2);
+        AudioManager.PlayBGM(looping, 0f, 1f);
+        // 0.1 s into its second pass, 1.4 s are left of it.
+        EngineLoop.Run(1.6f);
+        AudioManager.EnqueueBGM(next);
+        EngineLoop.Run(1.3f);
+        Assert.NotNull(Playing(looping.clip));
+        EngineLoop.Run(0.2f);
+        Assert.Null(Playing(looping.clip));
+        Assert.InRange(Playing(next.clip).time, 0.05f, 0.15f);
+    }
+
     static SFXSupportData Sfx(string id)
     {
         var data = ScriptableObject.CreateInstance<LoopingSFXData>();

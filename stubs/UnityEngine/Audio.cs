@@ -33,7 +33,7 @@ namespace UnityEngine
     {
         AudioClip source;
         float vol = 1f, pitchValue = 1f;
-        bool started;
+        bool started, looping;
         double startAt;          // audio time at which the clip is at startOffset
         float startOffset;       // clip position at startAt (or where Play will start)
         readonly List<(AudioClip clip, double end)> oneShots = new List<(AudioClip, double)>();
@@ -68,7 +68,16 @@ namespace UnityEngine
                 pitchValue = v;
             }
         }
-        public bool loop { get; set; }
+        /// <summary>Turned off while playing, the clip goes on to the end of its current pass.</summary>
+        public bool loop
+        {
+            get => looping;
+            set
+            {
+                if (looping && !value && started && Now >= startAt && source.length > 0f) { startOffset = RawPosition() % source.length; startAt = Now; }
+                looping = value;
+            }
+        }
         public bool playOnAwake { get; set; } = true;
 
         /// <summary>
