@@ -116,6 +116,8 @@ public class MagicMirrorController : MonoBehaviour
         bool hasStarted = areaDialogues.SetDialogueToArea();
         if (hasStarted)
         {
+            // Written now as well as on destroy, so a save made in this scene holds the mirror's place.
+            SaveToGlobals();
             PlayJingle();
             StartCoroutine(DoActivate());
         }

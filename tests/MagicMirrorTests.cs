@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Host;
+using Newtonsoft.Json.Linq;
+using SaveableSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -124,6 +127,23 @@ public class MagicMirrorTests : GameTest
         Assert.Equal(new[] { "OUT1" }, Lines(mirror, 1));
         Globals.Player.transform.position = new Vector2(50, 50);
         Assert.False(mirror.areaDialogues.SetDialogueToArea());
+    }
+
+    [Fact]
+    public void ASaveInTheMirrorsSceneHoldsItsPlaceForContinue()
+    {
+        var mirror = Build();
+        mirror.ForceOpenMirrorDialogue();
+        Assert.True(DialogueScene.LineDone("Beach one."));
+        SaveSystem.instance.Save();
+
+        // Continue takes the mirrors from the file before the scene's mirror starts.
+        Object.Destroy(mirror.gameObject);
+        EngineLoop.Step();
+        Globals.MagicMirrorsStates = JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "save.json"))).ToObject<JsonSaveData>().magicMirrorsStates;
+        EngineLoop.BuildScene(() => mirror = Mirror(Globals.instance()));
+        EngineLoop.Step();
+        Assert.Equal(new[] { "B2" }, Lines(mirror, 1));
     }
 
     /// <summary>The ids of the next lines the mirror plays, without their area.</summary>
