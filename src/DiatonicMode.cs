@@ -67,8 +67,9 @@ public class DiatonicMode : ScriptableObject {
 			return 0;
 		} else {
 			// The lower bound is the previous vowel's upper bound, so neighbouring slices touch
-			// without a gap.
-			return Mathf.Min(GetMaxLimit(index - 1, count), GetMaxLimit(index, count));
+			// without a gap; on a scale shorter than the vowels it stays below this vowel's upper
+			// bound, so the slice keeps a note (on 4 notes 'e' and 'i' share the top one).
+			return Mathf.Min(GetMaxLimit(index - 1, count), GetMaxLimit(index, count) - 1);
 		}
 	}
 

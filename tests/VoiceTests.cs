@@ -77,6 +77,7 @@ public class VoiceTests : GameTest
             Assert.Equal(new[] { notes[2 * i], notes[2 * i + 1] }, slices[i].OrderBy(n => System.Array.IndexOf(notes, n)));
         }
         Assert.Null(mode.GetBasicNoteFromChar('b'));
+        mode.noteProgressionString = "C3 E3 G3 C4"; Assert.Equal(new[] { "C3", "E3", "G3", "C4", "C4" }, "uoaei".Select(mode.GetBasicNoteFromChar));
     }
 
     [Fact]
