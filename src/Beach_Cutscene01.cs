@@ -26,6 +26,9 @@ public class Beach_Cutscene01 : MonoBehaviour, IVariableReferencer
         player.SetCutsceneMode(true);
         player.move.AllowMovement = false;
 
+        // Keeps the player held when the scene entry ends, before the wake-up animation does.
+        SceneAwaker.instance.cutsceneModeOnStart = true;
+
         yield return new WaitForSeconds(1f);
         firstSpriteAnimation.enabled = true;
 

@@ -7,6 +7,13 @@ public class VolcanoStartCutscene : InGameCutscene
     [Header("Volcano Start Cutscene")]
     public Transform conversationPoint;
 
+    protected override void Start()
+    {
+        // Keeps the player held when the scene entry ends, before the delayed start takes him.
+        if (StartCutsceneOnStart) SceneAwaker.instance.cutsceneModeOnStart = true;
+        base.Start();
+    }
+
     public override void StartCutscene()
     {
         player.SetCutsceneMode(true);

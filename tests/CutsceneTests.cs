@@ -84,19 +84,23 @@ public abstract class CutsceneTest : GameTest
 
 public class CutsceneInGameTests : CutsceneTest
 {
+    /// <summary>Saladino up the path, with the volcano's arrival cutscene starting with the scene.</summary>
+    static GameObject Volcano()
+    {
+        var saladino = Walker("Saladino", 3, 5);
+        saladino.AddComponent<DialogueTrigger>().StrDialogueId = "VOLCANO_START";
+        var cutscene = saladino.AddComponent<VolcanoStartCutscene>();
+        cutscene.StartCutsceneOnStart = true;
+        cutscene.conversationPoint = Point("Conversation Point", 9, 2);
+        cutscene.TurnVariable = new VariableChangerAttribute { VariableName = "volcano_start_done", VariableValue = "true" };
+        return saladino;
+    }
+
     [Fact]
     public void VolcanoArrivalWalksBothOverTalksThenSetsItsVariableAndFreesThePlayer()
     {
         GameObject saladino = null;
-        Scene("ingame.txt", g =>
-        {
-            saladino = Walker("Saladino", 3, 5);
-            saladino.AddComponent<DialogueTrigger>().StrDialogueId = "VOLCANO_START";
-            var cutscene = saladino.AddComponent<VolcanoStartCutscene>();
-            cutscene.StartCutsceneOnStart = true;
-            cutscene.conversationPoint = Point("Conversation Point", 9, 2);
-            cutscene.TurnVariable = new VariableChangerAttribute { VariableName = "volcano_start_done", VariableValue = "true" };
-        });
+        Scene("ingame.txt", g => saladino = Volcano());
 
         EngineLoop.Run(0.9f);
         Assert.Equal(5f, saladino.transform.position.y);
@@ -113,6 +117,22 @@ public class CutsceneInGameTests : CutsceneTest
         DialogueScene.Click();
         Assert.True(Globals.Variables.GetBool("volcano_start_done"));
         Assert.True(Free);
+    }
+
+    [Fact]
+    public void CutscenesThatStartWithTheSceneHoldThePlayerPastTheEntrysEnd()
+    {
+        Scene(null, g =>
+        {
+            var cutscene = Actor("Beach Cutscene", 0, 0).AddComponent<Beach_Cutscene01>();
+            (cutscene.firstSpriteAnimation, cutscene.ladySpriteRenderer) = (Walker("Lady Waking", 2, 1).GetComponent<EasySpriteAnimation>(), Actor("Lady", 2, 1, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>());
+        });
+        // The entry ends at about 1.1 s; the beach's animation ends at 3 s, the volcano's line opens at about 2.3 s.
+        EngineLoop.Run(1.5f);
+        Assert.False(Free);
+        Scene("ingame.txt", g => Volcano());
+        EngineLoop.Run(1.5f);
+        Assert.False(Free);
     }
 
     [Fact]
