@@ -73,8 +73,6 @@ public class AchievementTests : PlayerSceneTest
     [Fact]
     public void AfterNewGameAnAreaOfTheFirstSceneAwardsThroughTheTitlesSteamManager()
     {
-        var errors = new List<string>();
-        Application.logMessageReceived += (text, trace, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };
         Scenes.Start();
         EngineLoop.Run(5f);
         MenuTests.Press("submit");
@@ -89,7 +87,7 @@ public class AchievementTests : PlayerSceneTest
         EngineLoop.Step();
         Assert.True(Achieved("FIRST_STEPS"));
         Assert.True(PermaGlobals.instance.GetBool("Achievement_FIRST_STEPS"));
-        Assert.Empty(errors);
+        NoErrors();
     }
 
     [Fact]

@@ -28,10 +28,11 @@ public abstract class PlayerSceneTest : GameTest
     protected PlayerMainController player;
     protected PlayerInput input;
 
+    protected PlayerSceneTest() => errors.Clear();
+
     /// <summary>Builds the scene; <paramref name="more"/> adds objects to it before anything wakes.</summary>
     protected void BuildScene(Action more = null)
     {
-        errors.Clear();
         EngineLoop.BuildScene(() =>
         {
             globals = Scenes.Common();

@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>J26: the relic menu shows the dialogues heard in each relic's scenes and enters a complete relic.</summary>

@@ -74,7 +74,7 @@ namespace UnityEngine
             get => looping;
             set
             {
-                if (looping && !value && started && Now >= startAt && source.length > 0f) { startOffset = RawPosition() % source.length; startAt = Now; }
+                if (looping && !value && started && Now >= startAt) { startOffset = time; startAt = Now; }
                 looping = value;
             }
         }
