@@ -45,12 +45,13 @@ public class AudioManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The first instance claims the singleton and survives scene loads. Any later copy destroys
-    /// itself and returns before Init, so it never creates audio sources of its own.
+    /// The first instance claims the singleton and survives scene loads; it is initialized here
+    /// even when a lookup already stored it before this Awake ran. Any later copy destroys itself
+    /// and returns before Init, so it never creates audio sources of its own.
     /// </summary>
     void Awake()
     {
-        if (_instance == null)
+        if (_instance == null || _instance == this)
         {
             _instance = this;
             DontDestroyOnLoad(gameObject);
@@ -398,6 +399,10 @@ public class AudioManager : MonoBehaviour
                 StopCoroutine(bgmFadeOutCoroutines[mainBGM]);
                 bgmFadeOutCoroutines.Remove(mainBGM);
             }
+
+            // A fade-in still running on main would keep overwriting the volume just set.
+            if (bgmFadeInCoroutine != null)
+                StopCoroutine(bgmFadeInCoroutine);
 
             currentBGMData = bgmData;
             currentBGMDataIsFading = false;

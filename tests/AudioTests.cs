@@ -113,6 +113,35 @@ public class AudioTests : GameTest
         Assert.InRange(Playing(next.clip).time, 0.05f, 0.15f);
     }
 
+    [Fact]
+    public void AManagerLookedUpBeforeItsAwakeStillSetsUpItsMusic()
+    {
+        var music = Bgm("music", 10);
+        EngineLoop.BuildScene(() =>
+        {
+            new GameObject("Audio Manager").AddComponent<AudioManager>();
+            // Another script's Awake, run before the manager's, plays a sound.
+            AudioManager.PlaySFX(Clip("click", 0.2f));
+        });
+        AudioManager.PlayBGM(music, 0f, 1f);
+        Assert.NotNull(Playing(music.clip));
+    }
+
+    [Fact]
+    public void AnInstantTrackChangeDuringACrossfadeKeepsItsVolume()
+    {
+        var first = Bgm("first", 60);
+        var second = Bgm("second", 60);
+        var third = Bgm("third", 60);
+        AudioManager.PlayBGM(first, 0f, 1f);
+        EngineLoop.Run(0.5f);
+        AudioManager.PlayBGM(second, 1f, 1f);
+        EngineLoop.Run(0.3f);
+        AudioManager.PlayBGM(third, 0f, 1f);
+        EngineLoop.Run(0.3f);
+        Assert.Equal(AudioManager.BGMvolumeMultiplier, Playing(third.clip).volume, 3);
+    }
+
     static SFXSupportData Sfx(string id)
     {
         var data = ScriptableObject.CreateInstance<LoopingSFXData>();
