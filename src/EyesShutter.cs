@@ -23,6 +23,8 @@ public class EyesShutter : MonoBehaviour
 	private bool isOpen = true;
 	private bool isOpening = false;
     private bool sizeSet = false;
+    // The routine moving the lids now; a new direction stops it before starting its own.
+    private Coroutine routine;
 
     private void SetSize()
     {
@@ -72,7 +74,8 @@ public class EyesShutter : MonoBehaviour
 		isOpening = true;
         // Opening runs the same routine as shutting with the ends swapped. The lids move from
         // finalY back to startY.
-        StartCoroutine(OpenEyeRoutine(finalY, startY, totalShutTime, curve ?? this.curve));
+        if (routine != null) StopCoroutine(routine);
+        routine = StartCoroutine(OpenEyeRoutine(finalY, startY, totalShutTime, curve ?? this.curve));
 	}
 
     public void ShutEye(float startY, float finalY, float totalShutTime, AnimationCurve curve)
@@ -81,7 +84,8 @@ public class EyesShutter : MonoBehaviour
 		isOpen = false;
 		isShutting = true;
 		isOpening = false;
-        StartCoroutine(OpenEyeRoutine(startY, finalY, totalShutTime, curve ?? this.curve));
+        if (routine != null) StopCoroutine(routine);
+        routine = StartCoroutine(OpenEyeRoutine(startY, finalY, totalShutTime, curve ?? this.curve));
     }
 
 	internal void SetScale(int x, int y) {
@@ -104,8 +108,8 @@ public class EyesShutter : MonoBehaviour
 		top.rectTransform.anchoredPosition = Utils.SetY(top.rectTransform.anchoredPosition, finalY);
 		bot.rectTransform.anchoredPosition = Utils.SetY(bot.rectTransform.anchoredPosition, -finalY);
 
-		// If a newer call flipped the direction, a routine that finishes later sets the end state
-		// for that newer direction.
+		// Only the latest routine gets here, since a newer call stops the earlier one, so the end
+		// state set is that of the direction asked last.
 		if (isOpening) {
 			isOpen = true;
 			isOpening = false;

@@ -183,4 +183,25 @@ public class SceneChangeTests : GameTest
         Assert.True(Rooms.Loaded("Room A"));
         Assert.Equal(Vector3.zero, Globals.Player.transform.position);
     }
+
+    [Fact]
+    public void AFaintWhileTheEyesOpenMovesThePlayerOnlyOnceTheyAreShut()
+    {
+        Rooms.Register("Room A", () =>
+        {
+            var eyes = GameObject.Find("Main Camera").AddComponent<EyesShutter>();
+            eyes.top = Scenes.Object("Top Lid", null, typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+            eyes.bot = Scenes.Object("Bottom Lid", null, typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+        });
+        Rooms.Open("Room A");
+        var player = Globals.Player;
+        Camera.main.GetComponent<EyesShutter>().OpenEye();
+        EngineLoop.Run(0.5f);
+
+        // The shut takes a second; the opening, had it gone on, would end halfway through it.
+        player.life.ImpactAndFaint(new Vector3(3, 0), true);
+        EngineLoop.Run(0.8f);
+        Assert.Equal(Vector3.zero, player.transform.position);
+        Assert.True(EngineLoop.RunUntil(() => player.transform.position == new Vector3(3, 0), 0.5f));
+    }
 }
