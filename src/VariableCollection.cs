@@ -200,7 +200,7 @@ public class VariableCollection
 
             // Each side is either an integer literal or a variable name. Unset or non-int
             // variables read as -1, so "gems>=3" with gems unset is false. "%" is true when the
-            // left side divides evenly by the right, as in "10%5".
+            // left side divides evenly by the right, as in "10%5", and false for a right side of 0.
             int parameterBefore = !int.TryParse(values[0], out parameterBefore) ?
                 GetInt(values[0], -1) : parameterBefore;
             int parameterAfter = !int.TryParse(values[1], out parameterAfter) ?
@@ -220,7 +220,7 @@ public class VariableCollection
                     case ">":
                         return parameterBefore > parameterAfter;
                     case "%":
-                        return parameterBefore % parameterAfter == 0;
+                        return parameterAfter != 0 && parameterBefore % parameterAfter == 0;
                     default:
                         break;
                 }

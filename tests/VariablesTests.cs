@@ -43,6 +43,7 @@ public class VariablesTests : GameTest
         Assert.True(v.CalcBool("gems>=3"));
         Assert.True(v.CalcBool("2<gems"));
         Assert.True(v.CalcBool("9%gems"));
+        Assert.False(v.CalcBool("9%0"));
         // Unset numbers read -1; a comparison missing a side is false.
         Assert.True(v.CalcBool("unset<0"));
         Assert.False(v.CalcBool("<5"));
