@@ -486,7 +486,7 @@ public class DialogueAction
     {
         var args = GetParams();
         Color col = Globals.TextBoxController.normalStateColor;
-        Utils.TryParseColor(args, 0, out col);
+        if (Utils.TryParseColor(args, 0, out Color parsedCol)) col = parsedCol;
         Globals.TextBoxController.currentColor = col;
 
     }
@@ -557,8 +557,9 @@ public class DialogueAction
 
         var args = GetParams();
         Utils.TryParseColor(args, 0, out col);
-        Utils.TryParseInt(args, 1, out alpha);
-        Utils.TryParseMsToSeconds(args, 2, out fadeInTime);
+        // A missing or unreadable alpha or fade-in time keeps its default.
+        if (Utils.TryParseInt(args, 1, out int parsedAlpha)) alpha = parsedAlpha;
+        if (Utils.TryParseMsToSeconds(args, 2, out float parsedFadeInTime)) fadeInTime = parsedFadeInTime;
         Utils.TryParseMsToSeconds(args, 3, out fadeOutTime);
         // Alpha is written as a percentage, so 50 becomes 0.5. Col is only set by TryParseColor.
         col.a = alpha / 100f;

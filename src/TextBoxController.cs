@@ -502,8 +502,9 @@ public class TextBoxController : MonoBehaviour
 
     string GetColorTag(DialogueAction action)
     {
-        Color color;
-        Utils.TryParseColor(action.GetParams(), 0, out color);
+        // A missing or unknown colour gives the normal colour, as the COLOR action itself does.
+        Color color = normalStateColor;
+        if (Utils.TryParseColor(action.GetParams(), 0, out Color parsedColor)) color = parsedColor;
         return OpenColorTag(color);
     }
 

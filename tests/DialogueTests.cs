@@ -187,6 +187,11 @@ public class DialogueTests : GameTest
         Assert.Equal(0f, overlay.color.a);
         EngineLoop.Run(0.2f);
         Assert.Equal(hearts + 1, globals.player.life.total);
+
+        // An unknown colour is the normal one; a screen colour alone fades in fully over 0.1 s.
+        DialogueScene.Click();
+        Assert.True(DialogueScene.LineDone("<color=#FFFFFFFF>Plain."));
+        Assert.True(EngineLoop.RunUntil(() => overlay.color == Color.black, 0.2f));
     }
 
     [Fact]
