@@ -43,12 +43,12 @@ public class CutsceneActor
 
         var player = Globals.Player;
         // Keeps the actor's own z, so only x and y are moved and the depth order is unchanged.
-        finalPosition = ((Vector3)finalPosition).SetZ(transform.position.z);
+        Vector3 target = finalPosition.SetZ(transform.position.z);
 
-        while (!transform.position.NearEnough(finalPosition))
+        while (!transform.position.NearEnough(target))
         {
             transform.position =
-                Vector3.MoveTowards(transform.position, finalPosition,
+                Vector3.MoveTowards(transform.position, target,
                 unitsPerSecond * Time.deltaTime);
 
             // The first time the actor passes within 1.5 units, the player steps one unit up and

@@ -357,6 +357,7 @@ public class CutsceneActorTests : CutsceneTest
             npc.gameObject.AddComponent<EasySpriteAnimation>().sprites = new List<Sprite> { Scenes.Blank("Bob Walk") };
             mover = npc.gameObject.AddComponent<ActorMover>();
             mover.inputVectors = new List<Vector2> { new Vector2(4, 0) };
+            npc.transform.position = new Vector3(0, -1, 0.5f);
         });
         EngineLoop.RunUntil(() => !SceneLoader.isLoading, 2f);
 
@@ -366,6 +367,8 @@ public class CutsceneActorTests : CutsceneTest
         // Passing close by, the walker makes the player step up out of its way.
         Assert.True(EngineLoop.RunUntil(() => !mover.gameObject.activeSelf, 2f));
         Near(4, -1, mover.transform);
+        // The walk keeps the walker's depth.
+        Assert.Equal(0.5f, mover.transform.position.z);
         Near(0, 1, player.transform);
         Assert.True(player.move.DirectionEquals(Direction.Down));
         Assert.True(Free);
