@@ -92,10 +92,10 @@ public class NightDesertRelicCutscene : MonoBehaviour
                 SetCutsceneActorAnim(kingActor, kingWalkingSprites);
                 SetCutsceneActorAnim(queenActor, queenWalkingSprites);
 
-                // Only x is kept; y comes from the character so the walk is horizontal, and z is
-                // given the point's old y value.
-                queenExitPoint.position = new Vector3(queenExitPoint.position.x, queen.transform.position.y, queenExitPoint.position.y);
-                kingStopPoint.position = new Vector3(kingStopPoint.position.x, king.transform.position.y, kingStopPoint.position.y);
+                // Only x is kept; y comes from the character so the walk is horizontal, and z stays
+                // the point's own.
+                queenExitPoint.position = new Vector3(queenExitPoint.position.x, queen.transform.position.y, queenExitPoint.position.z);
+                kingStopPoint.position = new Vector3(kingStopPoint.position.x, king.transform.position.y, kingStopPoint.position.z);
 
                 // Queen leaves without a callback; only the king's arrival advances to dialogue 5.
                 queenActor.MoveTo(this, queenExitPoint.position, 5);
