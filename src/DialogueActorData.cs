@@ -32,7 +32,7 @@ public class DialogueActorData
             spriteAnimation = gameObject?.GetComponent<EasySpriteAnimation>();
             if (renderer == null) {
                 Debug.Log("DialogueTrigger of " + sender.gameObject.name +
-                    " tried to access " + gameObject.name + "'s SpriteRenderer");
+                    " tried to access " + gameObject?.name + "'s SpriteRenderer");
                 return;
             }
 
