@@ -259,14 +259,14 @@ public class DialogueCollection : MonoBehaviour,ISaveable, IVariableReferencer
 
     public override int GetHashCode()
     {
-        int prime = 31;
         int result = 1;
         Debug.Log(AllDialoguedIds().Count);
         Debug.Log(string.Join(" - ", AllDialoguedIds()));
         foreach (var e in AllDialoguedIds())
         {
-            // Combines the ids in set order with 31*h+x, letting int overflow wrap.
-            result = (prime * result + e.GetHashCode());
+            // Adds the ids' hashes, so the order they were added in does not matter, as in Equals;
+            // int overflow wraps.
+            result += e.GetHashCode();
         }
         Debug.Log("p");
         Debug.Log(result);
