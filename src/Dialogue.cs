@@ -117,7 +117,8 @@ public class Dialogue
         string prefix = "<<";
         string suffix = ">>";
         int s = text.IndexOf(prefix);
-        int e = text.IndexOf(suffix);
+        // The closing marker is looked for after the opening one, so a stray ">>" before it is skipped.
+        int e = s > -1 ? text.IndexOf(suffix, s + prefix.Length) : -1;
         int l = e - s - prefix.Length;
         if(s > -1 && e > -1)
         {
