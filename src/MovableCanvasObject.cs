@@ -107,10 +107,12 @@ public class MovableCanvasObject : MonoBehaviour
         // DownTilOutside is called by MenuController at start, so when using this in a scene
         // DownTilOutside will be called BEFORE start, so need to init it here, before we set the values
         init();
-        // Speed 1000 completes the move in about one frame.
+        // Speed 1000 completes the move in about one frame. The normal speed is saved only when no
+        // instant move is pending, so a second one does not save 1000 as the normal speed.
         if (instant == true)
         {
-            ogSpeed = speed;
+            if (speed != 1000)
+                ogSpeed = speed;
             speed = 1000;
         };
 
