@@ -22,13 +22,14 @@ public class SceneChanger : MonoBehaviour
             return;
         }
         Globals.Player?.SetCutsceneMode(true);
-        SceneLoader.instance.LoadSceneWithFade(sceneData, spawnPointIndex, BlackoutColor, BlackoutTime, alwaysReloadScene);
         Globals.ChangeScreenOverlay(BlackoutColor, BlackoutTime);
-        // Fires after the same delay LoadSceneWithFade waits before it starts loading.
+        // Fires after the same delay LoadSceneWithFade waits before it starts loading; scheduled
+        // first, it runs just before the scene state is captured and the load starts.
         Utils.ExecuteDelayed(() =>
         {
             BeforeChangeScene.Invoke();
         }, this, BlackoutTime + 0.5f);
+        SceneLoader.instance.LoadSceneWithFade(sceneData, spawnPointIndex, BlackoutColor, BlackoutTime, alwaysReloadScene);
     }
 
 }
