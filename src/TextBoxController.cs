@@ -310,12 +310,13 @@ public class TextBoxController : MonoBehaviour
                         string paddding = GetChoicesPadding(action);
                         // Leading spaces centre the choice row. See GetChoicesPadding.
                         yield return AddTextCharByChar("\n" + paddding, fullText, null, currentColor);
-                        if (CheckIfAskedToHide()) yield break;
+                        // A hide while the choice row is typed ends the choice too, so later skips work.
+                        if (CheckIfAskedToHide()) { theresAChoiceGoingOn = false; yield break; }
                         foreach (var choice in action.GetChoices()) {
                             // The first choice starts highlighted, which matches index 0 in
                             // ChooseChoice.
                             yield return AddTextCharByChar("> " + choice + "  ", fullText, null, first ? colorWhenSelected : currentColor);
-                            if (CheckIfAskedToHide()) yield break;
+                            if (CheckIfAskedToHide()) { theresAChoiceGoingOn = false; yield break; }
                             first = false;
                         }
                         yield return ChooseChoice(action.GetChoices(), trigger);
