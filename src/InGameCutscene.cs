@@ -75,12 +75,11 @@ public abstract class InGameCutscene : MonoBehaviour, IVariableReferencer
     }
 
     /// <summary>
-    /// The wrapped call drops cutsceneDecidesDialogueMode, so the default false is always used
-    /// here.
+    /// Starts the dialogue after delay, with cutsceneDecidesDialogueMode passed on.
     /// </summary>
     protected void StartDialogue(string strId, UnityAction callback, float delay, bool cutsceneDecidesDialogueMode = false)
     {
-        Delay(() => StartDialogue(strId, Utils.GetUnityEvent(callback)), delay);
+        Delay(() => StartDialogue(strId, Utils.GetUnityEvent(callback), cutsceneDecidesDialogueMode), delay);
     }
 
     protected void StartNextDialogue(OnDialogueEnd callback, bool cutsceneDecidesDialogueMode = false)
