@@ -103,6 +103,8 @@ public class Bullet : TickOnlyFixed, Resettable {
         this.mDirection = direction;
         if (isHit) {
             this.isShooting = 0f;
+            // Destruction is scheduled here, so the next tick must not schedule it again.
+            wasLastFrameShooting = false;
             ScheduleDestruction();
             Globals.Variables.IncreaseInt(increaseVarCount);
         }
@@ -166,9 +168,8 @@ public class Bullet : TickOnlyFixed, Resettable {
 
             if (lookAtTarget) {
                 if (!isBouncing) {
-                    // Reads mTarget unconditionally, so lookAtTarget on a direction-only shot
-                    // would throw.
-                    float angle = Utils.DegreesBetween(result, mTarget.transform.position, -180);
+                    // A direction-only shot has no target, so it looks along its own heading.
+                    float angle = Utils.DegreesBetween(result, mTarget == null ? (Vector3)(result + previousDirection) : mTarget.transform.position, -180);
                     this.transform.eulerAngles = new Vector3(0, 0, angle);
                 }
                 else {

@@ -116,6 +116,7 @@ public class EnemyTests : GameTest
         Scene(() =>
         {
             var bullet = BulletPrefab();
+            bullet.lookAtTarget = true;
             var enemies = Obj("Enemies", Vector2.zero, Obj("Room", Vector2.zero).transform);
             high = Crab("High", new Vector2(9, 9), Obj("Nest", Vector2.zero, enemies.transform).transform, bullet);
             (high.parentisizeMore, high.withCharge, high.shootableLife) = (true, false, 0.1f);
@@ -147,6 +148,8 @@ public class EnemyTests : GameTest
         Run(0.8f);
         Assert.Equal(2f, shot.transform.position.x, 2);
         Assert.True(shot.transform.position.y < 3f);
+        // With no target it looks along its flight, straight down.
+        Assert.Equal(270f, shot.transform.eulerAngles.z, 1);
         CheckpointResetHandler.ResetObjectsOnCheckpointLoad();
         Step();
         Assert.Empty(Bullets());
