@@ -109,6 +109,7 @@ public class CoolGuy_Volcanic_LavaGust : CoolGuyVolcanicState
         yield return Anims.DoMove(MainBody.gameObject, MainBody.position, RetreatGoingUpPivot.position, RetreatGoingDownTime);
         SetSortingLayer(MainBody, RetreatGoingUpSortingLayer);
         yield return Anims.DoMove(MainBody.gameObject, MainBody.position, OriginalMainBodyPosition, RetreatGoingUpTime);
+        SetMainCollider(true);
         yield return Anims.DoMove(CameraMagnet.gameObject, CameraMagnet.transform.position, CameraMagnetMainPivot.position, CameraMagnetMoveTime);
 
         // Plays the shrink frames in reverse order, with the same timing.

@@ -88,10 +88,12 @@ public class CoolGuy_Volcanic_RockSpit : CoolGuyVolcanicState
         base.StateEnd();
         
         // Only rocks that have already exploded are listed. Null entries are skipped because
-        // exploded objects may already be destroyed.
+        // exploded objects may already be destroyed. Rocks of this run that explode later fade
+        // as they explode, since the list is replaced here.
         foreach (SpriteRenderer rock in rocksToKill)
             if (rock != null)
                 Anims.ChangeAlpha(this, rock, rock.color.a, 0f, 0.2f, 0f, true, true);
+        rocksToKill = new List<SpriteRenderer>();
     }
 
 
@@ -103,6 +105,8 @@ public class CoolGuy_Volcanic_RockSpit : CoolGuyVolcanicState
 
     private IEnumerator Fall()
     {
+        // The list of the run that shot this rock.
+        List<SpriteRenderer> runRocks = rocksToKill;
         yield return new WaitForSeconds(shootToFallInterval);
    
         // Points are used first-in, first-out. Indexing an empty list throws
@@ -131,8 +135,13 @@ public class CoolGuy_Volcanic_RockSpit : CoolGuyVolcanicState
             exploder.objectsToHide.Add(shadow.GetComponent<SpriteRenderer>());
             exploder.Explode();
                 
-            // Renderers are collected after the explosion so StateEnd can fade them out.
-            rocksToKill.AddRange(rockGO.GetComponentsInChildren<SpriteRenderer>());
+            // Renderers are collected after the explosion so StateEnd can fade them out; once
+            // their run has ended they fade out at once.
+            if (runRocks == rocksToKill)
+                rocksToKill.AddRange(rockGO.GetComponentsInChildren<SpriteRenderer>());
+            else
+                foreach (SpriteRenderer rock in rockGO.GetComponentsInChildren<SpriteRenderer>())
+                    Anims.ChangeAlpha(this, rock, rock.color.a, 0f, 0.2f, 0f, true, true);
         }
     }
 

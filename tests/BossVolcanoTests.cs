@@ -170,6 +170,31 @@ public class BossVolcanoTests : GameTest
     }
 
     [Fact]
+    public void TheRockSpitClearsEveryRockOfItsRunEvenThoseThatLandAfterItEnds()
+    {
+        CoolGuy_Volcanic_RockSpit spit = null;
+        BaseState rest = null;
+        Fight(root =>
+        {
+            spit = State<CoolGuy_Volcanic_RockSpit>("Rock Spit", 0);
+            rest = State<CoolGuy_Volcanic_IdleLoGuard>("Rest", 100);
+            fsm.initialState = spit;
+            To<BaseTransition>(spit, rest);
+            (spit.shooter, spit.bullet, spit.bulletCount) = (Shooter(root, null), LavaBall(), 3);
+            spit.bullet.GetComponentInChildren<Exploder>(true).objectsToHide = new List<SpriteRenderer>();
+            spit.Shadow = Point("Rock Shadow", 0, 0, spit.bullet.transform.parent, typeof(SpriteRenderer)).gameObject;
+            var area = Point("Rock Area", 6, -4, root, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
+            (area.size, area.isTrigger, spit.spawnArea) = (new Vector2(4, 2), true, area);
+        });
+        // The last rock lands half a second after the state has ended; its shadow goes too.
+        Assert.True(EngineLoop.RunUntil(() => fsm.currentState == rest, 5f));
+        EngineLoop.Run(1.5f);
+        Assert.DoesNotContain(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith("Rock Shadow"));
+        Assert.DoesNotContain(Object.FindObjectsOfType<Bullet>(), b => spit.spawnArea.OverlapPoint(b.transform.position));
+        Assert.True(errors.Count == 0, string.Join("\n", errors.Distinct()));
+    }
+
+    [Fact]
     public void TheLavaGustShootsInEvenBurstsAndPlaysWholeEachTime()
     {
         CoolGuy_Volcanic_LavaGust gust = null;
@@ -217,6 +242,7 @@ public class BossVolcanoTests : GameTest
         Assert.True(EngineLoop.RunUntil(() => fsm.currentState != gust, 12f));
         Assert.False(gust.RightBody.gameObject.activeSelf);
         Assert.Equal(new Vector3(0, 5, 0), body.transform.position);
+        Assert.True(body.GetComponent<BoxCollider2D>().enabled);
         Assert.True(errors.Count == 0, string.Join("\n", errors.Distinct()));
     }
 }
