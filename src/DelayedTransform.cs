@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Follower that replays the mother's local position from about delay seconds ago, driven by an
+/// Follower that replays the mother's world position from about delay seconds ago, driven by an
 /// external stepped clock.
 /// </summary>
 public class DelayedTransform : MonoBehaviour
@@ -16,7 +16,7 @@ public class DelayedTransform : MonoBehaviour
     public void SteppedUpdate(float deltaTime)
     {
         // Each entry pairs the step length with the position sampled at that step.
-        memory.Add(new KeyValuePair<float, Vector3>(deltaTime, motherTransform.transform.localPosition));
+        memory.Add(new KeyValuePair<float, Vector3>(deltaTime, motherTransform.transform.position));
         float timeInPast = delay;
         int i;
 

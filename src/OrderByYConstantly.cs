@@ -14,13 +14,14 @@ public class OrderByYConstantly : OrderByY
 	void Update ()
 	{
 		// Re-sorts every frame for moving objects.
-		int order = CalcSortingOrder (mRenderer, 0);
-
 		if (additionalRenderer != null)
 		{
-			// The additional renderer is sorted from its own bounds, plus withOffset.
+			// The additional renderer is sorted from its own bounds, plus withOffset. It goes
+			// first, so the main call below leaves the sorting group and trail on the main order.
 			CalcSortingOrder (additionalRenderer, withOffset);
 		}
+		int order = CalcSortingOrder (mRenderer, 0);
+
 		if (particleSystem != null)
 		{
 			// Particles follow the main order, plus particleOffset.

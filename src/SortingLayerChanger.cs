@@ -58,9 +58,9 @@ public class SortingLayerChanger : MonoBehaviour {
         ChangeOnEnterTargetsSortingLayers();
         break;
 
-      // This mode reverts the onEnter list on entry, not the onExit list.
+      // This mode reverts on entry the onExit list that the last exit changed.
       case Behaviour.ChangeOnExit_RevertOnEnter:
-        RevertOnEnterTargetsSortingLayers();
+        RevertOnExitTargetsSortingLayers();
         break;
     }
   }
@@ -72,7 +72,7 @@ public class SortingLayerChanger : MonoBehaviour {
 
     switch (behaviour) {
       case Behaviour.ChangeOnEnter_RevertOnExit:
-        RevertOnExitTargetsSortingLayers();
+        RevertOnEnterTargetsSortingLayers();
         break;
 
       case Behaviour.ChangeOnExit_RevertOnEnter:

@@ -150,20 +150,43 @@ public class SpriteTests : GameTest
     }
 
     [Fact]
+    public void AFollowerTakesTheWorldPlaceItsMotherHadADelayAgo()
+    {
+        var boat = new GameObject("Boat");
+        boat.transform.position = new Vector2(10, 0);
+        var mother = new GameObject("Mother");
+        mother.transform.SetParent(boat.transform, false);
+        var follower = new GameObject("Follower").AddComponent<DelayedTransform>();
+        (follower.motherTransform, follower.delay) = (mother, 0.25f);
+        for (int i = 0; i < 4; i++)
+        {
+            mother.transform.localPosition = new Vector2(i, 0);
+            follower.SteppedUpdate(0.1f);
+        }
+        Assert.Equal(new Vector3(11, 0, 0), follower.transform.position);
+    }
+
+    [Fact]
     public void PlayerAreasSwapLayersAndCollidersAndFadeByDistance()
     {
-        SpriteRenderer railing = null, fog = null;
+        SpriteRenderer railing = null, fog = null, arch = null;
         BoxCollider2D wall = null;
+        SortingLayerChanger stairs = null;
         EngineLoop.BuildScene(() =>
         {
             Scenes.BuildGameScene(Scenes.Data("Bridge"), new Vector2(-20, 0));
             railing = Sprite("Railing", new Vector2(5, 5));
+            arch = Sprite("Arch", new Vector2(5, 7));
             wall = new GameObject("Wall").AddComponent<BoxCollider2D>();
-            var stairs = Trigger<SortingLayerChanger>(new GameObject("Stairs").transform, 1);
-            stairs.onEnterTargets = stairs.onExitTargets = new List<SortingLayerChanger.Info>
+            stairs = Trigger<SortingLayerChanger>(new GameObject("Stairs").transform, 1);
+            stairs.onEnterTargets = new List<SortingLayerChanger.Info>
             {
                 new SortingLayerChanger.Info { target = railing.gameObject, changeLayerTo = SortingLayer.NameToID("Units") },
                 new SortingLayerChanger.Info { collider = wall, colliderEnabled = false },
+            };
+            stairs.onExitTargets = new List<SortingLayerChanger.Info>
+            {
+                new SortingLayerChanger.Info { target = arch.gameObject, changeLayerTo = SortingLayer.NameToID("Units") },
             };
             fog = Sprite("Fog", new Vector2(0, 10));
             Trigger<ChangeAlphaByDistance>(fog, 10).alphaCurve = AnimationCurve.Linear(0, 1, 1, 0);
@@ -178,6 +201,15 @@ public class SpriteTests : GameTest
         EngineLoop.Step();
         Assert.Equal("Default", railing.sortingLayerName);
         Assert.True(wall.enabled);
+
+        // The other way round, leaving changes the exit list and coming back reverts it.
+        stairs.behaviour = SortingLayerChanger.Behaviour.ChangeOnExit_RevertOnEnter;
+        foreach (var (x, layer) in new[] { (0, "Default"), (-20, "Units"), (0, "Default") })
+        {
+            player.position = new Vector2(x, 0);
+            EngineLoop.Step();
+            Assert.Equal(layer, arch.sortingLayerName);
+        }
 
         // The fog clears as the player walks from its edge towards its middle.
         player.position = new Vector2(0, 6);
