@@ -67,7 +67,7 @@ public class VariousCheats : MonoBehaviour
 
         #region Smoothness with P
 
-        if(SmoothnessWithP && Input.GetKeyDown(KeyCode.P)){
+        if(SmoothnessWithP && Move != null && Input.GetKeyDown(KeyCode.P)){
             Move.TimeToFullStop = Move.TimeToFullStop - .05f;
 
             // Each press subtracts 0.05. Below -0.005 it jumps back, so from 1.0 the presses run
@@ -106,7 +106,8 @@ public class VariousCheats : MonoBehaviour
     }
 
     void OnGUI(){
-        if(!SmoothnessWithP) return;
+        // Nothing to show until Init has found the player's move controller.
+        if(!SmoothnessWithP || Move == null) return;
 
         // Label height is 5% of the screen and the font matches it, e.g. 1080 px tall gives 54.
         int w = Screen.width,

@@ -93,6 +93,26 @@ public class DebugToolTests : GameTest
     }
 
     [Fact]
+    public void TheSmoothnessLabelWaitsForThePlayersMoveController()
+    {
+        PlayerMainController player = null;
+        EngineLoop.BuildScene(() =>
+        {
+            var globals = Scenes.Common();
+            // The player is switched on later, as a cutscene's scene does.
+            (player = globals.player).gameObject.SetActive(false);
+            globals.gameObject.SetActive(true);
+            new GameObject("Cheats").AddComponent<VariousCheats>();
+        });
+        EngineLoop.Run(0.1f);
+        Assert.Empty(errors);
+        player.gameObject.SetActive(true);
+        EngineLoop.Step();
+        Assert.Contains("Smooth: " + player.move.TimeToFullStop.ToString("0.000"), GUI.drawnThisFrame);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
     public void AShortcutTeleportsWithinItsSceneFreeOfTheGridAndLoadsAnyOtherScene()
     {
         CheatRoom();
