@@ -120,7 +120,7 @@ public class BezierCurve : MonoBehaviour
         int count = points.Length;
 
         Vector2 zero = Vector2.zero;
-        Vector2 v2 = Mathf.Pow(1f - t, 3) * points[offset];
+        Vector2 v2 = count <= offset ? zero : Mathf.Pow(1f - t, 3) * points[offset];
         // Control points past the end of the list add nothing. As a result, a short tail is not a
         // true Bezier.
         Vector2 v3 = count <= 1 + offset ? zero : 3f * Mathf.Pow(1f - t, 2) * t * points[1 + offset];
@@ -138,7 +138,7 @@ public class BezierCurve : MonoBehaviour
         Vector2 zero = Vector2.zero;
 
         // This is the derivative of the cubic Bernstein form. It is not normalised.
-        Vector2 d2 = (-3 * Mathf.Pow(t, 2) + 6 * t - 3) * points[offset];
+        Vector2 d2 = count <= offset ? zero : (-3 * Mathf.Pow(t, 2) + 6 * t - 3) * points[offset];
         Vector2 d3 = count <= 1 + offset ? zero : (9 * Mathf.Pow(t, 2) - 12 * t + 3) * points[1 + offset];
         Vector2 d4 = count <= 2 + offset ? zero : (-9 * Mathf.Pow(t, 2) + 6 * t) * points[2 + offset];
         Vector2 d5 = count <= 3 + offset ? zero : 3 * Mathf.Pow(t, 2) * points[3 + offset];
@@ -149,7 +149,7 @@ public class BezierCurve : MonoBehaviour
     /// <summary>
     /// Maps a global t in [0,1] to a local t and a point offset. With 3 segments, t=0.5 falls in
     /// segment 1 and gives a local t of (0.5-0.333)*3=0.5 and an offset of 3. With fewer than two
-    /// points the count is 0 or less and the loop never runs.
+    /// points the count is 0 or less, the loop never runs and the offset is 0.
     /// </summary>
     public Pair<float, int> GetTandOffset(float t)
     {
@@ -163,7 +163,7 @@ public class BezierCurve : MonoBehaviour
                 return new Pair<float, int>((t - (curveSize * i)) * count, i * 3);
             }
         }
-        return new Pair<float, int>(t, (count-1) * 3);
+        return new Pair<float, int>(t, Mathf.Max(count-1, 0) * 3);
     }
 
     public Vector2 GetValue(float t)
@@ -193,9 +193,9 @@ public class BezierCurve : MonoBehaviour
                 var point = GetValue(t);
                 DrawGizmo.Line(lastPoint, point, 3);
                 lastPoint = point;
-                // The step is scaled by the segment count, so each segment gets about
+                // The step is scaled by the segment count (at least 1), so each segment gets about
                 // 1/gizmoPrecision samples.
-                t += gizmoPrecision / GetCurvesCount();
+                t += gizmoPrecision / Mathf.Max(GetCurvesCount(), 1);
             }
         }
 

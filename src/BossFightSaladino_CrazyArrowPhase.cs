@@ -74,7 +74,7 @@ public class BossFightSaladino_CrazyArrowPhase : MonoBehaviour, Resettable
         GameObject arrow = SpawnCrazyArrow(spawnPoint);
         // The remaining shot count is stored in the object's name and parsed back in
         // RotateCrazyArrow, so the name must stay numeric.
-        arrow.name = (Repetitions - 1) + "";
+        arrow.name = Repetitions + "";
         controller.AddToSpawn(arrow);
         // The first rotation is delayed by half a second, so the arrow can finish fading in.
         RotateCrazyArrow(arrow, 0.5f);

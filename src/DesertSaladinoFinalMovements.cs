@@ -77,10 +77,9 @@ public class DesertSaladinoFinalMovements : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes a Vector2, so a Transform position loses z; the player keeps facing Saladino each
-    /// frame.
+    /// Takes a Vector3, so the depth given is kept; the player keeps facing Saladino each frame.
     /// </summary>
-    private IEnumerator MoveTo(Vector2 t)
+    private IEnumerator MoveTo(Vector3 t)
     {
         while (!Utils.NearEnough(transform.position, t))
         {

@@ -196,7 +196,7 @@ public class BossArcherTests : GameTest
     }
 
     [Fact]
-    public void TheCrazyArrowTurnsToThePlayerAndCurvesIntoTheArenaOnceLessThanItsRepetitions()
+    public void TheCrazyArrowTurnsToThePlayerAndCurvesIntoTheArenaAsOftenAsItsRepetitions()
     {
         Arena(onTheBridge: false);
         var crazy = boss.crazyArrowPhase;
@@ -208,7 +208,7 @@ public class BossArcherTests : GameTest
         // moves on to the next phase.
         var flights = new HashSet<string>();
         Assert.True(EngineLoop.RunUntil(() => { flights.Add(arrow.name); return !arrow.gameObject.activeSelf; }, 10f));
-        Assert.Equal(crazy.Repetitions - 1, flights.Count);
+        Assert.Equal(crazy.Repetitions, flights.Count);
         Assert.True(crazy.LandArea.OverlapPoint(arrow.position));
         Assert.True(Vector2.Distance(arrow.position, Globals.Player.transform.position) <= crazy.ShootDistance + 0.1f);
         Assert.True(EngineLoop.RunUntil(() => BossAt != (Vector2)crazy.SaladinoSpawnPoint.position, 3f));
