@@ -22,6 +22,7 @@ public class ShockwaveController : MonoBehaviour
 
         renderer = GetComponent<SpriteRenderer>();
         colorable = new Anims.Colorable(renderer);
+        inited = true;
     }
 
     internal void Shock()
