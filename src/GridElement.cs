@@ -103,8 +103,8 @@ public class GridElement : MonoBehaviour {
     }
 
     /// <summary>
-    /// Reverses the bottom-up rows back to text order before rebuilding. If at matches no row, the
-    /// map comes out unchanged. newRow is not padded here but is padded on the next GetStringMap.
+    /// at counts rows from the bottom, as WalkabilityAt does; the rows are rebuilt in text order. If
+    /// at matches no row, the map comes out unchanged. newRow is not padded here but is padded on the next GetStringMap.
     /// </summary>
     public void SetWalkabilityMap(string newRow, int at)
     {
@@ -118,7 +118,7 @@ public class GridElement : MonoBehaviour {
 
         for (int row = 0; row < stringMap.Length; row++)
         {
-            if (row == at)
+            if (row == stringMap.Length - 1 - at)
             {
                 newMap += newRow;
             }

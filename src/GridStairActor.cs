@@ -16,8 +16,8 @@ public class GridStairActor : StairActor
             var gridElement = modifier.element;
             var newWalkability = modifier.newWalkability;
             var forLine = modifier.forLine;
-            // A line below -1 applies the map to the whole element; -1 and above go to that line.
-            if(forLine< -1)
+            // A line of -1 (or below) applies the map to the whole element; 0 and above go to that line.
+            if(forLine< 0)
                 gridElement.SetWalkabilityMap(newWalkability);
             else
                 gridElement.SetWalkabilityMap(newWalkability, forLine);

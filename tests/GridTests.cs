@@ -223,7 +223,10 @@ public class GridTests : GameTest
             stair.ActDistance = 5;
             stair.stairsWhenOpen = new GameObject("Steps");
             stair.stairsWhenOpen.SetActive(false);
-            stair.onOpen = new List<GridElementModification> { new GridElementModification { element = floor, newWalkability = "ooo", forLine = 0 } };
+            // Line -1 replaces the whole map, a line from 0 up one row counted from the bottom.
+            stair.onOpen = new List<GridElementModification> {
+                new GridElementModification { element = floor, newWalkability = "xxx\nxxo", forLine = -1 },
+                new GridElementModification { element = floor, newWalkability = "ooo", forLine = 1 } };
             g.player.transform.position = new Vector2(1.5f, 5f);
         });
         player.SetPlayerLayer(1);
@@ -247,6 +250,7 @@ public class GridTests : GameTest
         PuzzleScene.Click();
         EngineLoop.Step(0.02f);
         Assert.True(Open());
+        Assert.False(grid.IsWalkable(new Vector2Int(0, 0), new Vector2Int(0, 1), false));
         Assert.False(stair.gameObject.activeSelf);
         Assert.True(stair.stairsWhenOpen.activeSelf);
         Assert.True(Globals.Variables.GetBool("stair_open_Stair A"));
