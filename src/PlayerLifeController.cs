@@ -141,7 +141,7 @@ public class PlayerLifeController : BasicLifeController {
 		this.transform.position = checkPoint;
 		Globals.Player.animator.SetBool("Dead", false);
 		yield return new WaitForSeconds(.5f);
-		ReactivateEverything(reallowMovement);
+		ReactivateEverything(!reallowMovement);
 	}
 
 	public void IncreaseTotal(int quantity = 1, AudioClip sound = null)

@@ -231,8 +231,8 @@ public class SandTileController : MonoBehaviour, OnMoveFinishedDelegate, ISaveab
 
     public void UpdateAnimation()
     {
-        // A hole stops animating while keeping its last sprite.
-        animationEnabled = !isHole;
+        // A hole stops animating while keeping its last sprite; so does a tile with no sprite renderer.
+        animationEnabled = !isHole && spriteRenderer != null;
         clip = Globals.SandPalette.GetClip(startDirection, mainDirection, startFromNil, endsToNil);
     }
 

@@ -95,7 +95,7 @@ public class TileMovable : MonoBehaviour {
 
     Logger.Log("Tile-moved: " + this.gameObject.name);
     // The (int) cast drops any fractional pixel count before converting to world units.
-    float unit = ((int)(tiles * (Globals.PPU - 1))) / Globals.PPU;
+    float unit = ((int)(tiles * Globals.PPU)) / Globals.PPU;
 
     AudioSource audioSource = GetComponent<AudioSource>();
     if(audioSource != null) {

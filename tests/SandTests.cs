@@ -78,7 +78,10 @@ public class SandTests : GameTest
             var changer = rock.AddComponent<SandTileChanger>();
             changer.grid = grid;
             changer.whenIn = new Vector2Int(0, 3);
-            changer.tilesToChange = new List<SandTileInfo> { new SandTileInfo { tile = tiles[new Vector2Int(1, 0)], to = Direction.Up } };
+            // A tile drawn by no sprite renderer of its own is turned too.
+            var bare = Scenes.Object("Bare Sand", grid.transform).AddComponent<SandTileController>();
+            bare.transform.position = new Vector2(2.5f, 1.5f);
+            changer.tilesToChange = new List<SandTileInfo> { new SandTileInfo { tile = tiles[new Vector2Int(1, 0)], to = Direction.Up }, new SandTileInfo { tile = bare, to = Direction.Up } };
             g.player.transform.position = new Vector2(2.5f, 6f);
         });
         void WalkDown(float seconds)
@@ -89,12 +92,12 @@ public class SandTests : GameTest
             EngineLoop.Run(1.5f, 0.02f);
         }
         WalkDown(0.3f);
-        Assert.Equal(new Vector2(2.5f, 3.6f), (Vector2)rock.transform.position);
+        Assert.Equal(new Vector2(2.5f, 3.5f), (Vector2)rock.transform.position);
         Assert.Equal(Direction.Up, tiles[new Vector2Int(1, 0)].mainDirection);
 
         // Walking into it again leaves it on its cell.
         WalkDown(0.5f);
-        Assert.Equal(new Vector2(2.5f, 3.6f), (Vector2)rock.transform.position);
+        Assert.Equal(new Vector2(2.5f, 3.5f), (Vector2)rock.transform.position);
 
         player.transform.position = new Vector2(0.5f, 0.5f);
         StepOnSand(player);
@@ -152,12 +155,17 @@ public class SandTests : GameTest
             g.player.transform.position = new Vector2(4.5f, 3.3f);
         });
         PuzzleScene.Tap(Vector2.down, 1.5f);
-        Assert.Equal(new Vector2(4.5f, 1.6f), (Vector2)rock.transform.position);
+        Assert.Equal(new Vector2(4.5f, 1.5f), (Vector2)rock.transform.position);
         Assert.False(rock.GetComponent<TileMovable>().enabled);
 
         player.transform.position = new Vector2(0.5f, 0.5f);
-        StepOnSand(player);
+        PuzzleScene.Action("Move").Press(Vector2.right);
+        Assert.True(EngineLoop.RunUntil(() => player.grid.isGridMovement, 2f));
+        PuzzleScene.Action("Move").Release();
+        // Revived at the checkpoint, free to walk again.
+        Assert.True(EngineLoop.RunUntil(() => player.isFaint, 4f) && EngineLoop.RunUntil(() => !player.isFaint, 4f));
         Assert.Equal((Vector2)checkpoint.transform.position, (Vector2)player.transform.position);
+        Assert.True(player.move.AllowMovement);
         Assert.Equal(new Vector2(4.5f, 2.5f), (Vector2)rock.transform.position);
         Assert.True(rock.GetComponent<TileMovable>().enabled);
         Assert.Empty(PuzzleScene.errors);
