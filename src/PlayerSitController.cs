@@ -48,7 +48,9 @@ public class PlayerSitController : MonoBehaviour
             var evaluationCurve = now.y < end.y ? this.VerticalCurve : this.InvertedVerticalCurve;
             float verticalElevation = evaluationCurve.Evaluate(value);
 
-            float nextY = Utils.UnclampedLerp(now.y, end.y, verticalElevation);
+            // Elevation is the height above the lower end, so the inverted curve runs from the high
+            // start (1) down to the low end (0).
+            float nextY = Utils.UnclampedLerp(Mathf.Min(now.y, end.y), Mathf.Max(now.y, end.y), verticalElevation);
 
             player.body.MovePosition(new Vector2(nextX, nextY));
             yield return null; //the important part

@@ -39,7 +39,12 @@ public class SaveTests : GameTest
         lamp.GetComponent<EasySpriteAnimation>().enabled = false;
         Assert.False(SceneUI.instance().SaveIcon.enabled || SceneUI.instance().LoadingScreenIcon.enabled);
 
+        player.sit.JumpTime = 0.6f;
         Rooms.Click();
+        // The seat is lower: the player goes down to it steadily from where they stood.
+        float y = player.transform.position.y;
+        EngineLoop.Run(0.2f);
+        Assert.True(player.transform.position.y < y && y < 0);
         Assert.True(EngineLoop.RunUntil(() => player.sit.isSit, 2f));
         Assert.Equal(5f, player.life.current);
         var file = JObject.Parse(File.ReadAllText(Path.Combine(dataDir, "save.json")));
