@@ -31,7 +31,8 @@ public class WaterPileActor : DistanceActor, ISaveable, Resettable
         base.Init();
 
         renderer = GetComponent<SpriteRenderer>();
-        secondsToWet = totSecondsToWet;
+        // The timer follows the state, which a save loaded before Init may already have set.
+        secondsToWet = totSecondsToWet * (1 - (float)state / Mathf.Max(1, stateCount()));
     }
 
     private int stateCount()
@@ -58,15 +59,15 @@ public class WaterPileActor : DistanceActor, ISaveable, Resettable
 
         secondsToWet -= Time.deltaTime;
         // State is the elapsed fraction scaled by the sprite count, e.g. 4 sprites and 0.6 of 1s
-        // left gives (1-0.6)*4 = 1.6, truncated to state 1.
-        state = (int)((1 - (secondsToWet/totSecondsToWet)) * stateCount());
+        // left gives (1-0.6)*4 = 1.6, truncated to state 1. It stops at the last index, which a long
+        // frame or a short wet time would otherwise jump past.
+        state = Mathf.Min((int)((1 - (secondsToWet/totSecondsToWet)) * stateCount()), stateCount() - 1);
 
-        // Once secondsToWet goes negative the state can reach or pass stateCount, so this guard
-        // keeps the sprite index in range.
+        // With the cap above the state stays below stateCount, so the sprite index is in range.
         if (state < stateCount())
         {
             renderer.sprite = spritesPerState[state];
-            // Wetting completes only on the frame the state lands exactly on the last index.
+            // Wetting completes on the frame the state reaches the last index.
             if (state == stateCount() - 1)
             {
                 ActivateMovable();
@@ -100,6 +101,8 @@ public class WaterPileActor : DistanceActor, ISaveable, Resettable
 
         enabled = save.componentEnabled;
         state = save.state;
+        // The timer follows the saved state, so the next Act carries on from it.
+        secondsToWet = totSecondsToWet * (1 - (float)state / Mathf.Max(1, stateCount()));
         wetStarted = save.wetStarted;
         wetCompleted = save.wetCompleted;
         // Loading can happen before Init has cached the renderer.

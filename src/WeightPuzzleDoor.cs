@@ -191,8 +191,6 @@ public class WeightPuzzleDoor : MonoBehaviour, ISaveable, IVariableReferencer{
         }
 
         SetVarTrue(turnVarToTrueIfCorrect);
-        // Opening sets both variables.
-        SetVarTrue(turnVarToTrueIfWrong);
 
         DoEvent?.Invoke();
     }

@@ -85,6 +85,8 @@ public class PuzzleTests : GameTest
         Assert.False(Globals.Variables.GetBool("door_open"));
         Assert.All(plates, p => Assert.Same(upSprite, p.GetComponent<SpriteRenderer>().sprite));
 
+        // The right order does not flag a wrong one.
+        Globals.Variables.SetBool("door_wrong", false);
         foreach (var i in new[] { 2, 3, 1 })
         {
             PlayerAt(plates[i - 1].transform.position);
@@ -92,6 +94,7 @@ public class PuzzleTests : GameTest
             PlayerAt(new Vector2(0, -5));
         }
         Assert.True(Globals.Variables.GetBool("door_open"));
+        Assert.False(Globals.Variables.GetBool("door_wrong"));
         EngineLoop.Run(2f);
         Assert.All(door.doors, d => Assert.Equal(1.5f, d.transform.position.y, 3));
         Assert.False(door.GetComponent<Collider2D>().enabled);
@@ -203,6 +206,8 @@ public class PuzzleTests : GameTest
             upDown.DeactivateWaterPileAccordingly = true;
             upDown.StopIfWet = true;
             upDown.downCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
+            // Soaked within a single frame.
+            pile.totSecondsToWet = 0.01f;
         });
         EngineLoop.Run(1.2f);
         Assert.Equal(-4f, pile.transform.localPosition.y, 3);
@@ -214,6 +219,7 @@ public class PuzzleTests : GameTest
         Assert.Equal(0f, pile.transform.localPosition.y, 3);
         Spin(1.2f);
         Assert.True(pile.isWet());
+        Assert.True(pile.GetComponent<TileMovable>().enabled);
 
         upDown.Swap();
         EngineLoop.Run(1.2f);
