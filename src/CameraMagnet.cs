@@ -81,7 +81,9 @@ public class CameraMagnet : MonoBehaviour
             return;
         }
 
-        Globals.CameraManager.SetActiveVirtualCamera(CameraManager.MainVirtualCameraIndex);
+        // Stepping out into another magnet keeps the locked camera that magnet has taken.
+        if (!Globals.CameraManager.IsPlayerInAnyMagnet())
+            Globals.CameraManager.SetActiveVirtualCamera(CameraManager.MainVirtualCameraIndex);
 
         // The confiner is cleared only after the 2 s blend, and only if no other magnet holds the
         // player, so an active blend keeps its bounds.

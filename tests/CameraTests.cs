@@ -40,6 +40,11 @@ public class CameraTests : GameTest
             bounds = Scenes.Object("Bounds", magnet.transform, typeof(PolygonCollider2D)).GetComponent<PolygonCollider2D>();
             bounds.isTrigger = true;
             bounds.points = new[] { new Vector2(-15, -10), new Vector2(15, -10), new Vector2(15, 10), new Vector2(-15, 10) };
+            var next = new GameObject("Next Magnet", typeof(BoxCollider2D), typeof(CameraMagnet));
+            next.transform.position = new Vector2(27, 0);
+            next.GetComponent<BoxCollider2D>().isTrigger = true;
+            next.GetComponent<BoxCollider2D>().size = new Vector2(8, 8);
+            Scenes.Object("Bounds", next.transform, typeof(PolygonCollider2D)).GetComponent<PolygonCollider2D>().isTrigger = true;
         });
         var camera = Camera.main.transform;
         var player = Globals.Player.transform;
@@ -55,6 +60,13 @@ public class CameraTests : GameTest
         player.position = new Vector2(22, 2);
         EngineLoop.Run(0.2f);
         Assert.Equal(new Vector2(20, 0), (Vector2)camera.position);
+
+        // On into an overlapping magnet: it is entered before the first is left, and keeps the locked camera.
+        player.position = new Vector2(23.5f, 0);
+        EngineLoop.Run(0.2f);
+        player.position = new Vector2(28, 0);
+        EngineLoop.Run(0.2f);
+        Assert.Same(locked, Globals.CameraManager.GetActiveVirtualCamera());
 
         player.position = Vector2.zero;
         EngineLoop.Run(2.2f);
