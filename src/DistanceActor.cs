@@ -84,6 +84,7 @@ public abstract class DistanceActor : EventActor
         base.Reactivate();
         if (was_IB_Active_deactivated)
             IB_Active = true;
+        was_IB_Active_deactivated = false;
 
         initIxIndicatorIfNeeded();
     }
@@ -130,7 +131,7 @@ public abstract class DistanceActor : EventActor
 
         // With an UpDownComponent the offset becomes its resting position instead of a fixed local
         // position.
-        if (IB_Instance?.GetComponent<UpDownComponent>() == null)
+        if (IB_Instance != null && IB_Instance.GetComponent<UpDownComponent>() == null)
         {
             IB_Instance.transform.localPosition = IB_Offset;
         }

@@ -96,8 +96,9 @@ public class DialogueTests : GameTest
         int finished = 0;
         var done = new UnityEvent();
         done.AddListener(() => finished++);
+        // Bob has no prompt to show when a new line waits for the player.
         var globals = DialogueScene.Build("npc.txt", g =>
-            DialogueScene.Npc("Bob", new Vector2(0, -1), DialogueScene.When("BOB_AGAIN", "met_bob"), DialogueScene.When("BOB_HELLO", null, done)));
+            DialogueScene.Npc("Bob", new Vector2(0, -1), DialogueScene.When("BOB_AGAIN", "met_bob"), DialogueScene.When("BOB_HELLO", null, done)).GetComponent<TalkerActor>().IB_Prefab = null);
         var textBox = globals.textBoxController;
 
         DialogueScene.Click();
