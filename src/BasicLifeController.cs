@@ -29,6 +29,8 @@ public class BasicLifeController : MonoBehaviour {
 
 
     public float overrideVolume = -1;
+    private int pendingVolumeRestores;
+    private float ogVolume;
 
     protected virtual Pair<float, int> StartHealthValues() {
         return new Pair<float, int>(current, total);
@@ -128,17 +130,17 @@ public class BasicLifeController : MonoBehaviour {
 
     protected void PlayHitSound() {
 
-        // Volume is restored after the clip length, so overlapping hits can restore a volume that
-        // was itself overridden.
-        float ogVolume = source.volume;
+        // Volume is restored after the clip length; with overlapping hits the first one keeps the
+        // original volume and the last restore puts it back.
         if (overrideVolume >= 0) {
+            if (pendingVolumeRestores++ == 0) ogVolume = source.volume;
             source.volume = overrideVolume;
         }
         source.PlayOneShot(hitSound);
 
         if (overrideVolume >= 0) {
             Utils.ExecuteDelayed(() => {
-                source.volume = ogVolume;
+                if (--pendingVolumeRestores == 0) source.volume = ogVolume;
             }, this, hitSound.length);
         }
     }

@@ -35,8 +35,8 @@ public class CameraFollow : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // Uses the fixed step inside Update, so follow speed does not scale with the frame rate.
-        float deltaTime = Time.fixedDeltaTime;
+        // Uses the frame's time, so follow speed does not scale with the frame rate.
+        float deltaTime = Time.deltaTime;
         if (target == null) {
             target = Globals.Player.transform;
         }
@@ -54,7 +54,7 @@ public class CameraFollow : MonoBehaviour
 
         // At the default walk speed of 100000, the factor passes 1 and the camera snaps to the
         // player.
-        transform.position = Vector3.Slerp(transform.position, proposed, currentFollowSpeed*deltaTime);
+        transform.position = Vector3.Lerp(transform.position, proposed, currentFollowSpeed*deltaTime);
 
         if (isFocusing || isRefocusing) {
             

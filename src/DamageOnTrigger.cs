@@ -201,6 +201,8 @@ public class DamageOnTrigger : MonoBehaviour, IVariableReferencer
     private void Start()
     {
         thisCollider = GetComponent<Collider2D>();
+        // A hit before two LateUpdates have run measures from here, so it gives a zero vector.
+        lastPosition = lastPosition2 = transform.position;
     }
 
     /// <summary>

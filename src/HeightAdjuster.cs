@@ -7,6 +7,7 @@ public class HeightAdjusterSupport
     public Vector2 lastPosition;
     public float partialDeltaY;
     public float totalDeltaY;
+    public int colliders;
 }
 
 /// <summary>
@@ -20,17 +21,26 @@ public class HeightAdjuster : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
+        // A body's further colliders are only counted, so it stays until its last one leaves.
+        if (bodies.TryGetValue(collision.attachedRigidbody, out var inside))
+        {
+            inside.colliders++;
+            return;
+        }
         HeightAdjusterSupport support = new HeightAdjusterSupport();
         support.body = collision.attachedRigidbody;
         support.lastPosition = collision.attachedRigidbody.transform.position;
         support.partialDeltaY = 0;
-        // Dictionary.Add throws if the same rigidbody enters again, for example through a second
-        // collider, before it exits.
+        support.colliders = 1;
         bodies.Add(collision.attachedRigidbody, support);
     }
 
     private void OnTriggerExit2D(Collider2D collision)
     {
+        if (bodies.TryGetValue(collision.attachedRigidbody, out var inside) && --inside.colliders > 0)
+        {
+            return;
+        }
         bodies.Remove(collision.attachedRigidbody);
     }
 
@@ -98,7 +108,7 @@ public class HeightAdjuster : MonoBehaviour
         {
             return curve[0].transform.position.y;
         }
-        else if (x > curve[curve.Count-1].transform.position.x)
+        else if (x >= curve[curve.Count-1].transform.position.x)
         {
             return curve[curve.Count - 1].transform.position.y;
         }
@@ -107,8 +117,7 @@ public class HeightAdjuster : MonoBehaviour
             //Find two elements in the array
             for (int k = 0; k < curve.Count; k++)
             {
-                // Finds the first point right of x. An x exactly equal to the last point's x
-                // matches nothing, leaving i = j = 0 and a 0/0 slope.
+                // Finds the first point right of x; an x at or past the last point returned above.
                 if (curve[k].transform.position.x > x)
                 {
                     Debug.Log("Found at " + curve[k].transform.position.x + " ( > " + x + ")");

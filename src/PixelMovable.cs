@@ -123,7 +123,9 @@ public class PixelMovable : MonoBehaviour, IFallableListener
 		// The copied collider lives under the player so the player's compound shape blocks against
 		// walls as one body; only box and circle colliders are copied, any other type gets no
 		// clone.
-		cloneColliderOnPlayer = Instantiate(new GameObject(), this.transform.position, Quaternion.identity, player.transform);
+		cloneColliderOnPlayer = new GameObject();
+		cloneColliderOnPlayer.transform.parent = player.transform;
+		cloneColliderOnPlayer.transform.position = this.transform.position;
 		cloneColliderOnPlayer.layer = MovableNotPlayerLayer;
 		if (collider is BoxCollider2D)
 		{

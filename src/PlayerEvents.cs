@@ -77,7 +77,7 @@ public class PlayerEvents : MonoBehaviour {
 	{
 		foreach(var actor in spinActors)
 		{
-			if (actor.InActRange(player))
+			if (actor.enabled && actor.InActRange(player))
 			{
 				if (actor.Act())
 				{

@@ -314,7 +314,7 @@ public class PlayerMoveController : MonoBehaviour
 
     public Vector2 GetFixedMoveOffset()
     {
-        return lastPos - transform.position.AsV2();
+        return transform.position.AsV2() - lastPos;
     }
 
     public Vector2 GetColliderCenter()

@@ -13,6 +13,7 @@ public class ShellTeleportController : MonoBehaviour, IVariableReferencer
     private const int West = 2;
 
     private int teleportId = -1;
+    private RenderTexture screenshot;
 
     public ShellTeleportController SouthTP;
     public ShellTeleportController EastTP;
@@ -131,7 +132,9 @@ public class ShellTeleportController : MonoBehaviour, IVariableReferencer
 
         // A freeze frame of the scene, without the text box, shown on the overlay and then wiped
         // away.
-        var texture = GetScreenshotFromCameraAsRenderTexture(Camera.main);
+        // This shell's previous screenshot is freed once a new one takes the overlay.
+        if (screenshot != null) { screenshot.Release(); Destroy(screenshot); }
+        var texture = screenshot = GetScreenshotFromCameraAsRenderTexture(Camera.main);
         overlayRenderer.texture = texture;
         overlayRenderer.color = Color.white;
         Material mat = overlayRenderer.material;
@@ -221,8 +224,10 @@ public class ShellTeleportController : MonoBehaviour, IVariableReferencer
         mCamera.targetTexture = renderTexture;
         mCamera.Render();
         RenderTexture.active = renderTexture;
-        // Copied into a Texture2D, but the method returns the RenderTexture itself.
+        // Copied into a Texture2D, but the method returns the RenderTexture itself, so the copy
+        // is destroyed.
         result.ReadPixels(rect, 0, 0);
+        Destroy(result);
         mCamera.targetTexture = null;
         RenderTexture.active = null;
 
