@@ -52,15 +52,13 @@ public class ChangeSceneOnTrigger : SceneChanger
 
     private void OnDrawGizmos() {
         Gizmos.color = Color.green;
-        // The variable names are swapped: max holds the left x and minx the right x, which is the
-        // order the rectangle call takes them.
-        float max = 10000, minx = -10000, maxy = -10000, miny = 10000;
+        float minx = 10000, maxx = -10000, maxy = -10000, miny = 10000;
 
 
-        max = Mathf.Min(mCollider.bounds.min.x, max);
+        minx = Mathf.Min(mCollider.bounds.min.x, minx);
         miny = Mathf.Min(mCollider.bounds.min.y, miny);
         maxy = Mathf.Max(mCollider.bounds.max.y, maxy);
-        minx = Mathf.Max(mCollider.bounds.max.x, minx);
-        DrawGizmo.SmudgedRectangle(max, minx, maxy, miny, 0.1f);
+        maxx = Mathf.Max(mCollider.bounds.max.x, maxx);
+        DrawGizmo.SmudgedRectangle(minx, maxx, maxy, miny, 0.1f);
     }
 }
