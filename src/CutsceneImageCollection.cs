@@ -77,14 +77,14 @@ public class CutsceneImageCollection
 
     internal void copyFrontsToBacks()
     {
-        Image[] rst = front.All();
-        Image[] snd = back.All();
+        Image[] fronts = front.All();
+        Image[] backs = back.All();
         
         // For each slot, the front's sprite and alpha go to the matching back image.
-        for (int i = 0; i < rst.Length; i++)
+        for (int i = 0; i < fronts.Length; i++)
         {
-            snd[i].sprite = rst[i].sprite;
-            new Anims.Colorable(snd[i]).alpha = rst[i].color.a;
+            backs[i].sprite = fronts[i].sprite;
+            new Anims.Colorable(backs[i]).alpha = fronts[i].color.a;
         }
     }
 }
