@@ -59,7 +59,6 @@ public class DesertCity_Cutscene1 : MonoBehaviour, IVariableReferencer
         }
 
         var firstSpriteAnimation = saladinoFacingUp.GetComponent<EasySpriteAnimation>();
-        var saladinoSpriteRenderer = saladinoFacingUp.GetComponent<SpriteRenderer>();
 
         var player = Globals.Player;
         player.SetCutsceneMode(true);
@@ -180,7 +179,6 @@ public class DesertCity_Cutscene1 : MonoBehaviour, IVariableReferencer
         saladinoFacingUp.SetActive(false);
         saladinoFacingDown.SetActive(true);
         var firstSpriteAnimation = saladinoFacingDown.GetComponent<EasySpriteAnimation>();
-        var saladinoSpriteRenderer = saladinoFacingDown.GetComponent<SpriteRenderer>();
         firstSpriteAnimation.enabled = true;
 
         var finalPosition = saladinoStopPoint2.position;
