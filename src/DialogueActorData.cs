@@ -53,7 +53,7 @@ public class DialogueActorData
     public void flap()
     {
         // Does nothing without a second frame, so actors with one sprite never flap.
-        if (renderer != false && frameB != false) {
+        if (renderer && frameB) {
             if (spriteAnimation) spriteAnimation.enabled = false;
 
             // Swaps the frame once per flapEvery letters: with 4, letters 1, 5, 9 toggle the
