@@ -3,7 +3,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J12: music plays, crossfades and queues; one-shot and looping sounds play and stop; volumes follow the settings.</summary>
+/// <summary>Music plays, crossfades and queues; one-shot and looping sounds play and stop; volumes follow the settings.</summary>
 public class AudioTests : GameTest
 {
     static AudioClip Clip(string name, float seconds) => AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);

@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J8: checkpoints, the game over and what it resets.</summary>
+/// <summary>Checkpoints, the game over and what it resets.</summary>
 public class CheckpointTests : GameTest
 {
     /// <summary>

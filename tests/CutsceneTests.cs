@@ -12,7 +12,7 @@ using UnityEngine.Video;
 using Xunit;
 
 /// <summary>
-/// J25: a game scene entered through the scene loader (so its entry fades in as after a load), whose
+/// A game scene entered through the scene loader (so its entry fades in as after a load), whose
 /// encyclopedia reads one cutscene script.
 /// </summary>
 public abstract class CutsceneTest : GameTest

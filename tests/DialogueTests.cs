@@ -87,7 +87,7 @@ public static class DialogueScene
     public static bool LineDone(string text) => EngineLoop.RunUntil(() => Text == text, 10f);
 }
 
-/// <summary>J10: talking to an NPC, dialogue areas and the parsing rules of the script files.</summary>
+/// <summary>Talking to an NPC, dialogue areas and the parsing rules of the script files.</summary>
 public class DialogueTests : GameTest
 {
     [Fact]

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static MenuTests;
 
-/// <summary>J4: labels, dialogue and button names follow the chosen language; fonts follow the chosen font type.</summary>
+/// <summary>Labels, dialogue and button names follow the chosen language; fonts follow the chosen font type.</summary>
 public class LocalisationTests : GameTest
 {
     static TextAsset Script(string language, [CallerFilePath] string source = "")
