@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J27: the magic mirror: opens on touch, plays the line for the player's area, keeps count.</summary>
+/// <summary>The magic mirror: opens on touch, plays the line for the player's area, keeps count.</summary>
 public class MagicMirrorTests : GameTest
 {
     /// <summary>

@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J2: the main menu: its buttons, the options slide, Continue and the old-save conversion.</summary>
+/// <summary>The main menu: its buttons, the options slide, Continue and the old-save conversion.</summary>
 public class MenuTests : GameTest
 {
     /// <summary>Opens the main menu scene as the game loads it, and lets it fade in.</summary>

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using static MenuTests;
 
-/// <summary>J3: the options rows of the main menu: each applies at once and is kept for the next run.</summary>
+/// <summary>The options rows of the main menu: each applies at once and is kept for the next run.</summary>
 public class OptionsTests : GameTest
 {
     static string Shown(Selectable row) => row.transform.Find("Title").GetComponent<TextMeshProUGUI>().text;

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using static MenuTests;
 
-/// <summary>J5: the pause key in a game scene: the pause menu, its selection, resume and leaving to the main menu.</summary>
+/// <summary>The pause key in a game scene: the pause menu, its selection, resume and leaving to the main menu.</summary>
 public class PauseTests : GameTest
 {
     /// <summary>The first game scene, built as loaded (with more of its objects, if given), with the player free to act.</summary>

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J26: the relic menu shows the dialogues heard in each relic's scenes and enters a complete relic.</summary>
+/// <summary>The relic menu shows the dialogues heard in each relic's scenes and enters a complete relic.</summary>
 public class RelicTests : GameTest
 {
     static string Shown(string entry) => GameObject.Find(entry).transform.Find("percentageText").GetComponent<TextMeshProUGUI>().text;

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J7: saving on a bench, Continue from the main menu, perma globals and old saves.</summary>
+/// <summary>Saving on a bench, Continue from the main menu, perma globals and old saves.</summary>
 public class SaveTests : GameTest
 {
     /// <summary>A room with a save bench below the entrance, its seat on the bench, and a lamp.</summary>

@@ -105,7 +105,7 @@ static class Rooms
         EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == name && !SceneLoader.isLoading, seconds);
 }
 
-/// <summary>J6: scene changes through exits and scripted loads.</summary>
+/// <summary>Scene changes through exits and scripted loads.</summary>
 public class SceneChangeTests : GameTest
 {
     [Fact]

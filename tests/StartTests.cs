@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J1: the title screen, Start into the menu, New game into the first scene.</summary>
+/// <summary>The title screen, Start into the menu, New game into the first scene.</summary>
 public class StartTests : GameTest
 {
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.DualShock;
 using Xunit;
 
-/// <summary>J9: story variables: set, increased, parsed from text, read by conditions; button names.</summary>
+/// <summary>Story variables: set, increased, parsed from text, read by conditions; button names.</summary>
 public class VariablesTests : GameTest
 {
     [Fact]

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J11: the voice of a line: one blip per letter at the pitch of its note; water speech.</summary>
+/// <summary>The voice of a line: one blip per letter at the pitch of its note; water speech.</summary>
 public class VoiceTests : GameTest
 {
     const string Notes = "C3 D3 E3 F3 G3 A3 B3 C4 D4 E4";
