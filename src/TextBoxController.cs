@@ -145,7 +145,7 @@ public class TextBoxController : MonoBehaviour
         StartCoroutine(AlphaChange(mugshot, 0, 1, animated));
         // Slides from half the canvas width on each side, which collapses the box to the centre,
         // out to ExternalPadding.
-        StartCoroutine(ShowUnshowCoroutine((float) Canvas.pixelRect.width/2, ExternalPadding, animated));
+        StartCoroutine(ShowUnshowCoroutine(Canvas.pixelRect.width/2, ExternalPadding, animated));
     }
 
     internal void SetOnDialogueEndDelegate(OnDialogueEnd OnDialogueEndDelegate)
@@ -174,7 +174,7 @@ public class TextBoxController : MonoBehaviour
         if (isShown || !animated) {
             askedToHide = true;
             StartCoroutine(AlphaChange(mugshot, 1, 0, animated));
-            StartCoroutine(ShowUnshowCoroutine(ExternalPadding, (float) Canvas.pixelRect.width/2, animated));
+            StartCoroutine(ShowUnshowCoroutine(ExternalPadding, Canvas.pixelRect.width/2, animated));
         }
         // The end callback fires whether or not the box was shown, unless the caller turns it off.
         if (OnDialogueEndDelegate != null && triggerDialogueEnd) {

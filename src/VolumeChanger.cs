@@ -239,7 +239,7 @@ public class VolumeChanger : Selectable
     private void setVolume(float p, bool playSFX = true)
     {
         int l = numberOfTicks;
-        float w = 1.0f / (float)l;
+        float w = 1.0f / l;
 
         Debug.Log("Set volume image. Vol=" + p + " L=" + l + " W=" + w);
 
@@ -247,7 +247,7 @@ public class VolumeChanger : Selectable
         {
 
             //Look for the tick for the current volume; the last one also takes 1
-            if (p >= (float)i * w && (p < (float)(i + 1) * w || i == l - 1))
+            if (p >= i * w && (p < (i + 1) * w || i == l - 1))
             {
                 setVolSettings(i, playSFX);
                 break;
@@ -259,12 +259,12 @@ public class VolumeChanger : Selectable
     {
 
         // Fill is one tick ahead of the index, so tick 0 still shows 1/numberOfTicks filled.
-        image.fillAmount = tickFillRate * ((float)i + 1);
+        image.fillAmount = tickFillRate * (i + 1);
         selectedTick = i;
 
         // Divides by numberOfTicks - 1 so the last tick reaches maxValue exactly. A single tick
         // divides by zero.
-        float translatedVol = minValue + ((float)i / ((float)numberOfTicks - 1)) * (maxValue - minValue);
+        float translatedVol = minValue + ((float)i / (numberOfTicks - 1)) * (maxValue - minValue);
         Debug.Log("Volume value " + translatedVol);
 
         switch (type)
