@@ -7,7 +7,7 @@ public class SceneChanger : MonoBehaviour
     [Tooltip("Reload the scene even if the target sceneData is the same scene opened right now.")]
     public bool alwaysReloadScene = false;
     public float BlackoutTime;
-    public Color BlackoutColor = new Color(64f / 255, 49f / 255, 68f / 255);
+    public Color BlackoutColor = PersistentManager.defaultBlackoutColor;
 
     public UnityEvent BeforeChangeScene;
 
