@@ -90,9 +90,9 @@ public class OptionsMenuController : MonoBehaviour
     }
     public void HideAllArrows() 
     {
-        foreach (ISelectableOption pivot in selectableOptions)
+        foreach (ISelectableOption option in selectableOptions)
         {
-            pivot.ShowArrows(false);
+            option.ShowArrows(false);
         }
     }
     /// <summary>
@@ -126,8 +126,8 @@ public class OptionsMenuController : MonoBehaviour
         scrNav.selectOnDown = selectableWindowResolutionOptions.gameObject.activeSelf ? selectableWindowResolutionOptions : selectableFullscreenResolutionOptions;
         selectableScreenModeOptions.navigation = scrNav;
 
-        var winNav = selectableLanguageOptions.navigation;
-        winNav.selectOnUp = selectableWindowResolutionOptions.gameObject.activeSelf ? selectableWindowResolutionOptions : selectableFullscreenResolutionOptions;
-        selectableLanguageOptions.navigation = winNav;
+        var languageNav = selectableLanguageOptions.navigation;
+        languageNav.selectOnUp = selectableWindowResolutionOptions.gameObject.activeSelf ? selectableWindowResolutionOptions : selectableFullscreenResolutionOptions;
+        selectableLanguageOptions.navigation = languageNav;
     }
 }

@@ -18,9 +18,9 @@ public class VideoAspectRatioHandler : MonoBehaviour
         Debug.Log("Prepared at " + Time.time);
         // Example: a 1920x1080 texture gives 1.777…; the texture is valid only after prepare
         // completes.
-        var sz = videoPlayer.texture;
-        float width = sz.width;
-        float height = sz.height;
+        var texture = videoPlayer.texture;
+        float width = texture.width;
+        float height = texture.height;
 
         Debug.Log("Video sizes " + width + "x" + height + " ---> " + (width / height));
 
