@@ -4,7 +4,7 @@ using Steamworks;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J29: achievement areas and a scripted end award Steam achievements, stored once and kept in perma globals.</summary>
+/// <summary>Achievement areas and a scripted end award Steam achievements, stored once and kept in perma globals.</summary>
 public class AchievementTests : PlayerSceneTest
 {
     readonly List<string> stored = new List<string>();
@@ -172,7 +172,7 @@ public class AchievementTests : PlayerSceneTest
     }
 
     /// <summary>
-    /// GAPS E: SteamAchievementManager.Instance() threw when no Steam manager object was in the
+    /// SteamAchievementManager.Instance() threw when no Steam manager object was in the
     /// scene, where its callers expect null: an area logs that it is missing, the Minibang skips
     /// its award.
     /// </summary>

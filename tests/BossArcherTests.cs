@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// J22: the desert archer's fight. The bridge event starts it; phases run their waves; hits hurt the
+/// The desert archer's fight. The bridge event starts it; phases run their waves; hits hurt the
 /// boss as it jumps to its fall point; at zero the final cutscene plays and the archer walks off.
 /// </summary>
 public class BossArcherTests : GameTest

@@ -6,7 +6,7 @@ using Xunit;
 using static BossArcherTests;
 
 /// <summary>
-/// J23: the volcano fighter's state machine. With the fight under way its states run, switch on
+/// The volcano fighter's state machine. With the fight under way its states run, switch on
 /// their timers and transitions, and each attack keeps its rhythm.
 /// </summary>
 public class BossVolcanoTests : GameTest

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J30: the developer's cheat keys, shortcut spawn points, the on-screen log and the FPS display.</summary>
+/// <summary>The developer's cheat keys, shortcut spawn points, the on-screen log and the FPS display.</summary>
 public class DebugToolTests : GameTest
 {
     readonly List<string> errors = new List<string>();

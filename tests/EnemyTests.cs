@@ -8,7 +8,7 @@ using static UnityEngine.EngineLoop;
 using Dog = SkeletonDoggoController.STATES;
 using Phase = BulletBoyController.Phase;
 
-/// <summary>J21: enemies in a scene run their states, hurt the player and are hit by the water spin.</summary>
+/// <summary>Enemies in a scene run their states, hurt the player and are hit by the water spin.</summary>
 public class EnemyTests : GameTest
 {
     readonly List<string> errors = new List<string>();
@@ -107,7 +107,7 @@ public class EnemyTests : GameTest
         return look;
     }
 
-    /// <summary>GAPS E: with parentisizeMore every shot climbed one level more, until the root threw.</summary>
+    /// <summary>With parentisizeMore every shot climbed one level more, until the root threw.</summary>
     [Fact]
     public void ShootersFireInTurnHitThePlayerAndCheckpointLoadClearsBullets()
     {
@@ -182,7 +182,7 @@ public class EnemyTests : GameTest
         NoErrors();
     }
 
-    /// <summary>GAPS E: a crab set to face up showed the down sprites until it turned.</summary>
+    /// <summary>A crab set to face up showed the down sprites until it turned.</summary>
     [Fact]
     public void CrabsFaceTheirTargetInEightSectorsOrTheirFixedFacing()
     {
@@ -487,7 +487,7 @@ public class EnemyTests : GameTest
         NoErrors();
     }
 
-    /// <summary>GAPS E: Init skipped base.Init(), so the snail's own collider never counted for range.</summary>
+    /// <summary>Init skipped base.Init(), so the snail's own collider never counted for range.</summary>
     [Fact]
     public void WaterSnailStopsWhileWetAndMovesOnWhenDry()
     {

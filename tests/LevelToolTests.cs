@@ -3,7 +3,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J31: the level-building tools called on a component: positions rescaled, sand grids and palettes filled.</summary>
+/// <summary>The level-building tools called on a component: positions rescaled, sand grids and palettes filled.</summary>
 public class LevelToolTests : GameTest
 {
     [Fact]

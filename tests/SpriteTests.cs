@@ -3,7 +3,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J28: sorting order follows y; reflections, fades, animations and movers step as set.</summary>
+/// <summary>Sorting order follows y; reflections, fades, animations and movers step as set.</summary>
 public class SpriteTests : GameTest
 {
     /// <summary>A sprite of px pixels a side at 16 per unit, pivot at the bottom centre.</summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
 
-/// <summary>J24: ticks run each frame and stop while TickUpdate.pause is set.</summary>
+/// <summary>Ticks run each frame and stop while TickUpdate.pause is set.</summary>
 public class TickTests : GameTest
 {
     [Fact]
