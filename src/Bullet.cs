@@ -14,7 +14,7 @@ public class Bullet : TickOnlyFixed, Resettable {
     /// <summary>
     /// Remaining flight time in seconds; above zero means it is still moving.
     /// </summary>
-    protected float isShooting;
+    protected float remainingLife;
 
     public GameObject shooter;
     public bool lookAtTarget;
@@ -102,7 +102,7 @@ public class Bullet : TickOnlyFixed, Resettable {
         stoppedBecauseSomethingHit = true;
         this.mDirection = direction;
         if (isHit) {
-            this.isShooting = 0f;
+            this.remainingLife = 0f;
             // Destruction is scheduled here, so the next tick must not schedule it again.
             wasLastFrameShooting = false;
             ScheduleDestruction();
@@ -131,18 +131,18 @@ public class Bullet : TickOnlyFixed, Resettable {
 
 
     protected override void FixedTick() {
-        if (isShooting > 0f) {
+        if (remainingLife > 0f) {
             damageOnTrigger.SetContinuousCheck(true);
 
             wasLastFrameShooting = true;
-            this.isShooting -= Time.fixedDeltaTime;
+            this.remainingLife -= Time.fixedDeltaTime;
             // With no target, the position starts at the bullet itself, and mDirection supplies
             // the movement below.
             Vector2 position = mTarget == null ? this.transform.position : mTarget.transform.position;
             
             if(mDirection != Vector3.zero) {
                 // drag
-                Vector3 drag = dragDown * Mathf.Lerp(1, dragExp, 1- isShooting/bounceLife);
+                Vector3 drag = dragDown * Mathf.Lerp(1, dragExp, 1- remainingLife/bounceLife);
                 position = this.transform.position + mDirection - drag;
             }
 
@@ -194,7 +194,7 @@ public class Bullet : TickOnlyFixed, Resettable {
         if (isBouncing) {
             return true;
         }
-        if (isShooting <= 0)
+        if (remainingLife <= 0)
             return true;
         if (collision.CompareTag("Bullet"))
             return true;
@@ -227,12 +227,12 @@ public class Bullet : TickOnlyFixed, Resettable {
     }
 
     /// <summary>
-    /// Reverses along the stored hit direction with bounce force and life, then sets isShooting
+    /// Reverses along the stored hit direction with bounce force and life, then sets remainingLife
     /// again through Shoot.
     /// </summary>
     protected virtual void Bounce() {
         this.isBouncing = true;
-        this.isShooting = 0;
+        this.remainingLife = 0;
         this.GetComponent<Collider2D>().isTrigger = true;
         Shoot(-mDirection, bounceForce, bounceLife);
         this.mCollider.enabled = false;
@@ -243,7 +243,7 @@ public class Bullet : TickOnlyFixed, Resettable {
         this.mDirection = direction;
         this.mForce = force;
         this.mTargetCollider = null;
-        this.isShooting = life;
+        this.remainingLife = life;
     }
 
     internal void Shoot(GameObject target, Vector2 defaultDirection, float force, float life) {
@@ -256,7 +256,7 @@ public class Bullet : TickOnlyFixed, Resettable {
         this.mTarget = target;
         this.mForce = force;
         this.mTargetCollider = target.GetComponent<Collider2D>();
-        this.isShooting = life;
+        this.remainingLife = life;
     }
 
     protected override void OnPauseChanged(bool value) {

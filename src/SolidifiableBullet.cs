@@ -25,7 +25,7 @@ public class SolidifiableBullet : Bullet
 		// Maximum mass so that collisions while bouncing do not push it aside.
 		mRigidBody.mass = float.MaxValue;
 		isBouncing = true;
-		isShooting = 0f;
+		remainingLife = 0f;
 		// It no longer deals damage once it is bouncing back.
 		damageOnTrigger.triggerMe = false;
 		Shoot(-mDirection, bounceForce, bounceLife);
