@@ -222,13 +222,13 @@ public class BulletBoyController : TickUpdate
         SetPhase(Phase.Rest);
     }
 
-    private void SetTrailColorAndSpeed(ParticleSystem.MinMaxGradient color, float TrailSpeedWhenWet)
+    private void SetTrailColorAndSpeed(ParticleSystem.MinMaxGradient color, float speed)
     {
         var trailColor = trail.colorOverLifetime;
         trailColor.color = color;
 
         var trailSpeed = trail.main;
-        trailSpeed.simulationSpeed = TrailSpeedWhenWet;
+        trailSpeed.simulationSpeed = speed;
     }
 
     public void onHit()
