@@ -163,11 +163,11 @@ public class MinibangAnimation : MonoBehaviour, IVariableReferencer
             return;
         }
 
-        var maxScaleToInt = Mathf.Max(x, y);
+        var largestScale = Mathf.Max(x, y);
         // Scale is normalised against the max scale, so pitch goes from minPitch at 0 to maxPitch
         // at full size.
-        var maxScaleToFloat = maxScaleToInt / firstLightMaxScale;
-        audioSource.pitch = Mathf.Lerp(minPitch, maxPitch, maxScaleToFloat);
+        var scaleRatio = largestScale / firstLightMaxScale;
+        audioSource.pitch = Mathf.Lerp(minPitch, maxPitch, scaleRatio);
     }
 
     public List<VariableReference> GetVariableReferences()

@@ -66,12 +66,12 @@ public class MoveElliptically : MonoBehaviour, ISaveable {
     }
 
     public void LoadFromObject(object obj, string saveFileVersion) {
-        var transfomString = SaveLoadComponents
+        var data = SaveLoadComponents
             .CastLoadedObjectTo<SaveableSystem.MoveEllipticallySaveStruct>(obj);
 
-        enabled = transfomString.componentEnabled;
+        enabled = data.componentEnabled;
         // With a followee set, the next Update replaces this restored value.
-        t = transfomString.time;
+        t = data.time;
     }
 
     public object GetSaveStructObject() {

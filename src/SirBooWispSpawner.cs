@@ -40,10 +40,10 @@ public class SirBooWispSpawner : MonoBehaviour
         {
             for (int i = 0; i < waves[waveCounter].number; i++)
             {
-                var SpiralMover = Instantiate(willOWispPrefab, spawnPoint.position, Quaternion.identity);
+                var wisp = Instantiate(willOWispPrefab, spawnPoint.position, Quaternion.identity);
                 // Spreads the wave evenly around the circle: 4 wisps get offsets 0, 90, 180 and
                 // 270. A wave of 0 spawns nothing.
-                SpiralMover.SetAngleOffset(360f * i / waves[waveCounter].number);
+                wisp.SetAngleOffset(360f * i / waves[waveCounter].number);
             }
             waveCounter++;
         }
