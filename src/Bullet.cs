@@ -147,7 +147,7 @@ public class Bullet : TickOnlyFixed, Resettable {
             }
 
             if (mTargetCollider != null) {
-                position += (Vector2) mTargetCollider.offset;
+                position += mTargetCollider.offset;
 
             }
 

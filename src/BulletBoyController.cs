@@ -166,7 +166,7 @@ public class BulletBoyController : TickUpdate
         // an infinite duration.
         float duration = (10 / ShootSpeed);
 
-        jumper.Jump(finalPosition, duration, StartRecover, new System.Nullable<float>(-180));
+        jumper.Jump(finalPosition, duration, StartRecover, -180);
         StartCoroutine(MakeDamageable(duration));
     }
     IEnumerator MakeDamageable(float jumpTime)

@@ -22,7 +22,7 @@ public class FPSDisplay : MonoBehaviour
 
     void OnGUI()
     {
-        int w = Screen.width, h = (int)((float)Screen.height * percentageHeight);
+        int w = Screen.width, h = (int)(Screen.height * percentageHeight);
 
         GUIStyle style = new GUIStyle();
 
