@@ -80,10 +80,9 @@ public class BossFightSaladino_ArrowRacePhase : MonoBehaviour
 
         UnityEvent onRepeat = new UnityEvent();
         onRepeat.AddListener(ShootCurrentArrowWave);
-        float waitTime = currentWaitForWave_ArrowRace;
         // The first wave is one of the repetitions, so only repetitions - 1 waits are generated;
         // e.g. 5 repetitions gives 4 waits.
-        controller.repeater.Setup(onRepeat, false, Repeater.GenerateWaits(waitTime, currentRepetitions_ArrowRace - 1));
+        controller.repeater.Setup(onRepeat, false, Repeater.GenerateWaits(currentWaitForWave_ArrowRace, currentRepetitions_ArrowRace - 1));
         controller.repeater.SetCallback(controller.OnPhaseEnded);
         // The repeater is set up locked and starts only when unlocked, one second after landing.
         Utils.ExecuteDelayed(controller.EnableRepeater, this, 1);

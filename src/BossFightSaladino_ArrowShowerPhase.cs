@@ -50,9 +50,8 @@ public class BossFightSaladino_ArrowShowerPhase : MonoBehaviour
         controller.collider.isTrigger = false;
         UnityEngine.Events.UnityEvent spawn = new UnityEngine.Events.UnityEvent();
         spawn.AddListener(SpawnArrowShower);
-        float time = WaveTime;
         // Repetitions - 1 waits between Repetitions waves, e.g. 8 waves of WaveTime apart.
-        controller.repeater.Setup(spawn, false, Repeater.GenerateWaits(time, Repetitions - 1));
+        controller.repeater.Setup(spawn, false, Repeater.GenerateWaits(WaveTime, Repetitions - 1));
         controller.repeater.SetCallback(controller.OnPhaseEnded);
         // The repeater is enabled a frame later, after Setup and SetCallback have both taken
         // effect.
@@ -108,9 +107,8 @@ public class BossFightSaladino_ArrowShowerPhase : MonoBehaviour
         controller.collider.isTrigger = false;
         UnityEngine.Events.UnityEvent spawn = new UnityEngine.Events.UnityEvent();
         spawn.AddListener(SpawnSingleArrowShower);
-        float time = Frequence_Berserk;
         // With the defaults that is 100 arrows 0.2 seconds apart, about 20 seconds of shower.
-        controller.repeater.Setup(spawn, false, Repeater.GenerateWaits(time, Repetitions_Berserk - 1));
+        controller.repeater.Setup(spawn, false, Repeater.GenerateWaits(Frequence_Berserk, Repetitions_Berserk - 1));
         controller.repeater.SetCallback(OnWarmArrowPhaseEnded);
         controller.Play(WhistleClip);
         // WaitBefore_Berserk gives the player time to hear the whistle before the first arrow
