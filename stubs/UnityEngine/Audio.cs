@@ -31,7 +31,7 @@ namespace UnityEngine
     /// <summary>Plays a clip as a clock, plus one-shots that each last their clip's length.</summary>
     public class AudioSource : Behaviour
     {
-        AudioClip source;
+        AudioClip clipValue;
         float vol = 1f, pitchValue = 1f;
         bool started, looping;
         double startAt;          // audio time at which the clip is at startOffset
@@ -48,11 +48,11 @@ namespace UnityEngine
         /// <summary>A different clip stops what the source was playing.</summary>
         public AudioClip clip
         {
-            get => source;
+            get => clipValue;
             set
             {
-                if (value == source) return;
-                source = value;
+                if (value == clipValue) return;
+                clipValue = value;
                 started = false;
                 startOffset = 0f;
             }
@@ -90,7 +90,7 @@ namespace UnityEngine
             {
                 if (!isActiveAndEnabled) return false;
                 if (oneShots.Any(s => s.end > Now)) return true;
-                return started && source != null && (loop || Now < startAt || RawPosition() < source.length);
+                return started && clipValue != null && (loop || Now < startAt || RawPosition() < clipValue.length);
             }
         }
 
@@ -99,10 +99,10 @@ namespace UnityEngine
         {
             get
             {
-                if (!started || source == null) return startOffset;
+                if (!started || clipValue == null) return startOffset;
                 if (Now < startAt) return startOffset;
                 float p = RawPosition();
-                float len = source.length;
+                float len = clipValue.length;
                 if (len <= 0f) return 0f;
                 if (loop) return p % len;
                 return p < len ? p : 0f;
@@ -110,7 +110,7 @@ namespace UnityEngine
             set
             {
                 float v = Math.Max(0f, value);
-                if (source != null) v = Math.Min(v, source.length);
+                if (clipValue != null) v = Math.Min(v, clipValue.length);
                 if (started && Now >= startAt) { startOffset = v; startAt = Now; }
                 else startOffset = v;
             }
@@ -118,8 +118,8 @@ namespace UnityEngine
 
         public int timeSamples
         {
-            get => source == null ? 0 : (int)(time * source.frequency);
-            set => time = source == null || source.frequency == 0 ? 0f : (float)value / source.frequency;
+            get => clipValue == null ? 0 : (int)(time * clipValue.frequency);
+            set => time = clipValue == null || clipValue.frequency == 0 ? 0f : (float)value / clipValue.frequency;
         }
 
         float RawPosition() => startOffset + (float)(Now - startAt) * pitchValue;
@@ -127,20 +127,20 @@ namespace UnityEngine
         /// <summary>Starts the clip now: from the start, or from the position set on the stopped source.</summary>
         public void Play()
         {
-            if (source == null) return;
+            if (clipValue == null) return;
             if (started) startOffset = 0f;
             started = true;
             startAt = Now;
-            lastPlayedClip = source;
+            lastPlayedClip = clipValue;
         }
 
         /// <summary>Starts the clip at the given audio time (see AudioSettings.dspTime); it counts as playing from now.</summary>
         public void PlayScheduled(double time)
         {
-            if (source == null) return;
+            if (clipValue == null) return;
             started = true;
             startAt = time;
-            lastPlayedClip = source;
+            lastPlayedClip = clipValue;
         }
 
         /// <summary>Plays the clip over whatever is playing; it lasts the clip's length at the current pitch.</summary>
