@@ -114,7 +114,6 @@ namespace UnityEngine.InputSystem
     {
         readonly List<InputActionMap> maps = new List<InputActionMap>();
 
-
         public InputActionMap AddActionMap(string mapName)
         {
             var map = new InputActionMap(mapName) { asset = this };

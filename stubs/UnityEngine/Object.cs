@@ -72,8 +72,7 @@ namespace UnityEngine
         }
     }
 
-
-    public sealed partial class GameObject : Object
+    public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool dontDestroyOnLoad;
@@ -181,7 +180,7 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
     }
 
-    public partial class Component : Object
+    public class Component : Object
     {
         GameObject owner;
         internal virtual void Attach(GameObject go) => owner = go;
@@ -234,7 +233,7 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
     }
 
-    public partial class Transform : Component, IEnumerable
+    public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentTransform;

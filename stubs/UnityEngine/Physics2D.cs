@@ -88,7 +88,6 @@ namespace UnityEngine
     }
 
     /// <summary>A joint's settings, kept as set (no solver).</summary>
-    /// <summary>Keeps its settings only.</summary>
     public class DistanceJoint2D : Behaviour
     {
         public float distance { get; set; } = 1f;

@@ -10,7 +10,7 @@ namespace UnityEngine
     /// A Transform laid out as a rectangle inside its parent's rectangle. anchoredPosition is the
     /// pivot's offset from the anchor point; changing a rect keeps the children's anchoredPositions.
     /// </summary>
-    public partial class RectTransform : Transform
+    public class RectTransform : Transform
     {
         Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
         Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);

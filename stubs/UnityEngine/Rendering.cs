@@ -162,7 +162,7 @@ namespace UnityEngine
         Color[] pixels;
         int w, h;
         /// <summary>The sprites sliced from this texture (its sub-assets in the editor).</summary>
-        internal readonly System.Collections.Generic.List<Sprite> slices = new System.Collections.Generic.List<Sprite>();
+        internal readonly List<Sprite> slices = new List<Sprite>();
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)

@@ -168,7 +168,7 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
         public bool isLoaded => handle != 0;
-        public GameObject[] GetRootGameObjects() { var h = handle; return UnityEngine.EngineLoop.AllObjects().Where(g => g.transform.parent == null && g.scene.handle == h).ToArray(); }
+        public GameObject[] GetRootGameObjects() { var h = handle; return EngineLoop.AllObjects().Where(g => g.transform.parent == null && g.scene.handle == h).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
