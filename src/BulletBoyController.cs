@@ -166,7 +166,7 @@ public class BulletBoyController : TickUpdate
         // an infinite duration.
         float duration = (10 / ShootSpeed);
 
-        jumper.Jump(finalPosition, duration, StartRecover, new System.Nullable<float>(-180));
+        jumper.Jump(finalPosition, duration, StartRecover, -180);
         StartCoroutine(MakeDamageable(duration));
     }
     IEnumerator MakeDamageable(float jumpTime)
@@ -222,13 +222,13 @@ public class BulletBoyController : TickUpdate
         SetPhase(Phase.Rest);
     }
 
-    private void SetTrailColorAndSpeed(ParticleSystem.MinMaxGradient color, float TrailSpeedWhenWet)
+    private void SetTrailColorAndSpeed(ParticleSystem.MinMaxGradient color, float speed)
     {
         var trailColor = trail.colorOverLifetime;
         trailColor.color = color;
 
         var trailSpeed = trail.main;
-        trailSpeed.simulationSpeed = TrailSpeedWhenWet;
+        trailSpeed.simulationSpeed = speed;
     }
 
     public void onHit()
