@@ -4,7 +4,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J16: the virtual camera follows the player, switches in magnet areas, shakes.</summary>
+/// <summary>The virtual camera follows the player, switches in magnet areas, shakes.</summary>
 public class CameraTests : GameTest
 {
     static CinemachineVirtualCamera VCam(string name, string tag, int priority)

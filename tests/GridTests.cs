@@ -93,7 +93,7 @@ static class PuzzleScene
     }
 }
 
-/// <summary>J17: grid puzzles.</summary>
+/// <summary>Grid puzzles.</summary>
 public class GridTests : GameTest
 {
     static Vector2Int Cell(Component c) => new Vector2Int((int)c.transform.position.x, (int)c.transform.position.y);

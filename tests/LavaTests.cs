@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static PuzzleTests;
 
-/// <summary>J20: lava that spin water solidifies: geysers, sprinklers, bullets and the pudding that follows the player.</summary>
+/// <summary>Lava that spin water solidifies: geysers, sprinklers, bullets and the pudding that follows the player.</summary>
 public class LavaTests : GameTest
 {
     static T Part<T>(string name, Transform parent) where T : Component => Scenes.Object(name, parent).AddComponent<T>();

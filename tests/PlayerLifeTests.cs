@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J14: hazards and enemies hurt the player, with recoil, invincibility and hearts; death starts the game over.</summary>
+/// <summary>Hazards and enemies hurt the player, with recoil, invincibility and hearts; death starts the game over.</summary>
 public class PlayerLifeTests : PlayerSceneTest
 {
     readonly Sprite full = new Sprite { name = "Full" }, half = new Sprite { name = "Half" }, empty = new Sprite { name = "Empty" };

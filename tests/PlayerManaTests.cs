@@ -2,7 +2,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J15: the spin drains mana and wets what is near; the gauge refills on release and locks when empty.</summary>
+/// <summary>The spin drains mana and wets what is near; the gauge refills on release and locks when empty.</summary>
 public class PlayerManaTests : PlayerSceneTest
 {
     PlayerManaController mana;

@@ -84,7 +84,7 @@ public abstract class PlayerSceneTest : GameTest
         actor.transform.childCount > 0 ? actor.transform.GetChild(0).gameObject : null;
 }
 
-/// <summary>J13: walking, facing and using the actors near the player.</summary>
+/// <summary>Walking, facing and using the actors near the player.</summary>
 public class PlayerMoveTests : PlayerSceneTest
 {
     void SetWalk(float speed = 4f)

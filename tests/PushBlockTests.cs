@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J18: push blocks and holes.</summary>
+/// <summary>Push blocks and holes.</summary>
 public class PushBlockTests : GameTest
 {
     /// <summary>A hole one tile wide at x 3.4 and, a push short of it, a rock that saves its fall.</summary>

@@ -3,7 +3,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J20: the weight-plate door, gates, water piles, wading and the shell teleporters.</summary>
+/// <summary>The weight-plate door, gates, water piles, wading and the shell teleporters.</summary>
 public class PuzzleTests : GameTest
 {
     /// <summary>The common scene with the given objects; the game controller starts last.</summary>

@@ -7,7 +7,7 @@ using UnityEngine.InputSystem.XInput;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J19: the sand-flow puzzle.</summary>
+/// <summary>The sand-flow puzzle.</summary>
 public class SandTests : GameTest
 {
     TileGrid grid;
