@@ -42,7 +42,7 @@ public class FillBar : MonoBehaviour
         {
             FillSprite.color = manaEnabled ? enabledColor : disabledColor;
         }
-        float x = (float)(this.value - this.minValue) / (float)(this.maxValue - this.minValue);
+        float x = (this.value - this.minValue) / (this.maxValue - this.minValue);
         float size_x = Mathf.Lerp(0.35f, Background.size.x, x);
         FillSprite.size = new Vector2(size_x, FillSprite.size.y);
         if (showOnlyIfNotFull) gameObject.SetActive(manaCurrent < manaTotal);

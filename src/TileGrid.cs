@@ -178,7 +178,7 @@ public class TileGrid : MonoBehaviour
         Gizmos.color = Color.yellow.WithAlpha(0.4f);
         
         Vector2 pos = transform.position + new Vector3(offset.x, offset.y);
-        float size = (float) tileSize / Globals.PPU;
+        float size = tileSize / Globals.PPU;
         var w = width * size;
         var h = height * size;
 

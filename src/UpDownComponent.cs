@@ -3,7 +3,7 @@ using UnityEngine;
 public class UpDownComponent : MonoBehaviour
 {
 	public float speed = 2f;
-	public Vector2 offset = (Vector2)new Vector3(0,0.1f);
+	public Vector2 offset = new Vector2(0,0.1f);
 
 	/// <summary>
 	/// Sentinel value. The rest position is read lazily from the first transform position seen.
