@@ -176,9 +176,8 @@ public class PixelMovable : MonoBehaviour, IFallableListener
 	/// Uses MovePosition so the block is moved through the physics step and still collides along
 	/// the way.
 	/// </summary>
-	public void MoveBy(Vector2 savedOffset)
+	public void MoveBy(Vector2 offset)
 	{
-		Vector2 offset = savedOffset;
 		body.MovePosition(transform.position + offset.AsV3());
 	}
 

@@ -186,13 +186,11 @@ public class PlayerMoveController : MonoBehaviour
                     // axis comes from the player's input.
                     if (direction.IsXMagnitudeHigher())
                     {
-                        float y = currentInput.y;
-                        direction = new Vector2(direction.x, y * magnitude);
+                        direction = new Vector2(direction.x, currentInput.y * magnitude);
                     }
                     else
                     {
-                        float x = currentInput.x;
-                        direction = new Vector2(x * magnitude, direction.y);
+                        direction = new Vector2(currentInput.x * magnitude, direction.y);
                     }
                 }
 

@@ -134,8 +134,8 @@ public class ShellTeleportController : MonoBehaviour, IVariableReferencer
         // away.
         // This shell's previous screenshot is freed once a new one takes the overlay.
         if (screenshot != null) { screenshot.Release(); Destroy(screenshot); }
-        var texture = screenshot = GetScreenshotFromCameraAsRenderTexture(Camera.main);
-        overlayRenderer.texture = texture;
+        screenshot = GetScreenshotFromCameraAsRenderTexture(Camera.main);
+        overlayRenderer.texture = screenshot;
         overlayRenderer.color = Color.white;
         Material mat = overlayRenderer.material;
 

@@ -136,8 +136,7 @@ public class TileGrid : MonoBehaviour
     {
         int x = Utils.Clamp(to.x, 0, width-1);
         int y = Utils.Clamp(to.y, 0, height -1);
-        Vector2Int p = new Vector2Int(x, y);
-        return p;
+        return new Vector2Int(x, y);
     }
 
     /// <summary>

@@ -80,9 +80,8 @@ public class TileMovable : MonoBehaviour {
     }
   }
 
-  void MoveBy(Vector2 savedOffset) {
-    Vector2 offset = savedOffset * Time.deltaTime;
-    transform.position += new Vector3(savedOffset.x, savedOffset.y);
+  void MoveBy(Vector2 offset) {
+    transform.position += new Vector3(offset.x, offset.y);
   }
 
   internal void MoveOfTiles(Vector2 direction, float tiles) {
