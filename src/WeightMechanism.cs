@@ -44,8 +44,8 @@ public class WeightMechanism : MonoBehaviour
     void OnTriggerStay2D(Collider2D other){
         if(!isPressable) return;
 
-        var maybeTaunted = other.PlayerFromCollision();
-        if(maybeTaunted != null){
+        var maybePlayer = other.PlayerFromCollision();
+        if(maybePlayer != null){
             // Only counts while the player's collider touches this plate per TouchingBy with 0.5.
             if(player.GetCollider().TouchingBy(this.collider, 0.5f)){
                 lastFrameOn = true;
