@@ -139,7 +139,7 @@ public class PlayerGridMoveController : MonoBehaviour {
         else
         {
             GetGrid().GetJumpieGrid().ClearIndicators();
-            // finalYRotation is 180, a half turn during the jump.
+            // angle is 180, a half turn during the jump.
             playerJumper.Jump(realPosition, callback.defaultParams(false), 360 / 2);
         }
     }
