@@ -136,8 +136,7 @@ public class TileGrid : MonoBehaviour
     {
         int x = Utils.Clamp(to.x, 0, width-1);
         int y = Utils.Clamp(to.y, 0, height -1);
-        Vector2Int p = new Vector2Int(x, y);
-        return p;
+        return new Vector2Int(x, y);
     }
 
     /// <summary>
@@ -178,7 +177,7 @@ public class TileGrid : MonoBehaviour
         Gizmos.color = Color.yellow.WithAlpha(0.4f);
         
         Vector2 pos = transform.position + new Vector3(offset.x, offset.y);
-        float size = (float) tileSize / Globals.PPU;
+        float size = tileSize / Globals.PPU;
         var w = width * size;
         var h = height * size;
 
