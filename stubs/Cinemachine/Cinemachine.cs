@@ -130,7 +130,7 @@ namespace Cinemachine
     public class CinemachineBrain : MonoBehaviour
     {
         /// <summary>Seconds a cut between two virtual cameras takes.</summary>
-        public float m_DefaultBlendTime = 2f;
+        const float DefaultBlendTime = 2f;
 
         ICinemachineCamera live;
         Vector3 blendFrom;
@@ -139,7 +139,7 @@ namespace Cinemachine
         /// <summary>The enabled virtual camera of highest priority, the most recently enabled among equals.</summary>
         public ICinemachineCamera ActiveVirtualCamera => FindLive();
 
-        public bool IsBlending => Time.time - blendStart < m_DefaultBlendTime;
+        public bool IsBlending => Time.time - blendStart < DefaultBlendTime;
 
         static CinemachineVirtualCameraBase FindLive() =>
             FindObjectsOfType<CinemachineVirtualCameraBase>()
@@ -162,7 +162,7 @@ namespace Cinemachine
             var target = next.transform.position;
             if (IsBlending)
             {
-                float t = Mathf.Clamp01((Time.time - blendStart) / m_DefaultBlendTime);
+                float t = Mathf.Clamp01((Time.time - blendStart) / DefaultBlendTime);
                 t = t * t * (3f - 2f * t);
                 target = Vector3.Lerp(blendFrom, target, t);
             }
